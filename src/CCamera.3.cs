@@ -31,11 +31,11 @@ namespace VeldaRio
 				}
 				break;
 			}
-			// d is called for every callback type, not just zoom. A null d means nobody subscribed
+			// ViewWindowEventDelegate is called for every callback type, not just zoom. A null ViewWindowEventDelegate means nobody subscribed
 			// and the event is dropped.
-			if (null != d)
+			if (null != ViewWindowEventDelegate)
 			{
-				d(this, Type, ref CallbackValue);
+				ViewWindowEventDelegate(this, Type, ref CallbackValue);
 			}
 		}
 

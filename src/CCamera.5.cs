@@ -17,25 +17,12 @@ namespace VeldaRio
     {
         #region Private Variables
 
-        //List of Recorded Images
-        private ArrayList _RecordedImageList = null;
-
-        /// <summary>
-        /// Holds one pinned GCHandle per recorded frame, at the same index as its entry in
-        /// _RecordedImageList. Both lists must be added to and removed from together, or the wrong
-        /// pinned array gets freed.
-        /// </summary>
-        private ArrayList _RecordedImageListGCHandles = null;
-
         /// <summary>
         /// When set, the next displayed frame is converted into ConvertedImageInfo and the flag is
         /// cleared. This happens only while display during acquisition is enabled.
         /// </summary>
         private bool SaveNextImage = false;
 
-        private ImageInfo ConvertedImageInfo = new ImageInfo();
-
-        private RecordedImagesCallBack _RecordedImagesCallback = null;
 
 
 
@@ -601,7 +588,7 @@ namespace VeldaRio
 
                                 switch (this._AsyncImageRecordingMode)
                                 {
-                                    case AsyncImageRecordingMode.ListUntilRecordNum:
+                                    case AsyncImageRecordingMode.List:
                                         this._RecordedImageList.Add(RecordedImageInfo);
                                         this._RecordedImageListGCHandles.Add(gch);
                                         this._TotalRecordedImageCount += 1;
@@ -645,16 +632,16 @@ namespace VeldaRio
 
                         // List mode ends when the requested count is reached. Cyclic mode runs
                         // until it is stopped elsewhere or memory runs out.
-                        if ((_AsyncImageRecordingMode == AsyncImageRecordingMode.ListUntilRecordNum) &&
+                        if ((_AsyncImageRecordingMode == AsyncImageRecordingMode.List) &&
                             (this._ImagesToBeRecordedCount == this._TotalRecordedImageCount))
                         {
                             this._ImageRecordingRunning = false;
                         }
 
-                        if (this._RecordedImagesCallback != null)
+                        if (this.myAsyncImageRecordingDoneDelegate != null)
                         {
                             if (!this._ImageRecordingRunning) // only notify if recording end is reached
-                                this._RecordedImagesCallback.BeginInvoke(this._TotalRecordedImageCount, null, null);
+                                this.myAsyncImageRecordingDoneDelegate.BeginInvoke(this._TotalRecordedImageCount, null, null);
                         }
                     }
                 }

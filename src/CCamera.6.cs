@@ -7,7 +7,6 @@
 /// </summary>
 using System;
 using System.Collections.Generic;
-using VeldaRio.Exceptions;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -107,9 +106,9 @@ namespace VeldaRio
         private void HandleConnectionStatus(CCamera camera, Elvimex_FactoryWrapper.EDeviceConnectionType connectionStatus)
         {
             _ConnectionStatus = connectionStatus;
-            if (f != null)
+            if (NewConnectionStatusDelegate != null)
             {
-                f.Invoke(camera, _ConnectionStatus);
+                NewConnectionStatusDelegate.Invoke(camera, _ConnectionStatus);
             }
         }
         #endregion
@@ -117,19 +116,19 @@ namespace VeldaRio
         #region GEV Event Thread handling
         /// <summary>
         /// The add and remove accessors are Synchronized, so subscribing from several threads
-        /// cannot lose a handler in the += and -= on g.
+        /// cannot lose a handler in the += and -= on myGEVEventDelegate.
         /// </summary>
         public event Elvimex_FactoryWrapper.GEVEventCallBack GEVEventDelegate
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                g += value;
+                myGEVEventDelegate += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                g -= value;
+                myGEVEventDelegate -= value;
             }
         }
 
@@ -210,9 +209,9 @@ namespace VeldaRio
         {
             // The delegate is read twice. A remove running on another thread between the check and
             // the Invoke could leave it null.
-            if (g != null)
+            if (myGEVEventDelegate != null)
             {
-                g.Invoke(camera, EventID, StreamChannelIndex, BlockID, Timestamp, EventData);
+                myGEVEventDelegate.Invoke(camera, EventID, StreamChannelIndex, BlockID, Timestamp, EventData);
             }
         }
         #endregion
@@ -223,12 +222,12 @@ namespace VeldaRio
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                h += value;
+                myNodeEventDelegate += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                h -= value;
+                myNodeEventDelegate -= value;
             }
         }
 
@@ -242,10 +241,10 @@ namespace VeldaRio
             {
                 if (camNode.NodeHandle == nodeHandle)
                 {
-                    if (this.h != null)
+                    if (this.myNodeEventDelegate != null)
                     {
                         //Invoke any node callbacks
-                        h.Invoke(camNode);
+                        myNodeEventDelegate.Invoke(camNode);
                     }
                 }
             }

@@ -1060,9 +1060,9 @@ namespace VeldaRio
                 if(_ImageRecordingRunning)
                 {
                     _ImageRecordingRunning = false;
-                    if(i != null && _TotalRecordedImageCount > 0)
+                    if(myAsyncImageRecordingDoneDelegate != null && _TotalRecordedImageCount > 0)
                     {
-                        i.BeginInvoke(_TotalRecordedImageCount, null, null);
+                        myAsyncImageRecordingDoneDelegate.BeginInvoke(_TotalRecordedImageCount, null, null);
                     }
                 }
             }

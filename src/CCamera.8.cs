@@ -61,9 +61,9 @@ namespace VeldaRio
         public event AsyncImageRecordingDoneHandler AsyncImageRecordingDoneEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { i += value; }
+            add { myAsyncImageRecordingDoneDelegate += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { i -= value; }
+            remove { myAsyncImageRecordingDoneDelegate -= value; }
         }
 
         public Elvimex_FactoryWrapper.EFactoryError GetAsyncRecordedImage(int index, ref Elvimex_FactoryWrapper.ImageInfo pImageInfo)
@@ -614,7 +614,7 @@ namespace VeldaRio
                                 ecodeBuffInfo = Elvimex_FactoryWrapper.J_DataStream_GetBufferInfo(DataStreamHandle, deviceEventData.NEW_BUFFER_BufferHandle, Elvimex_FactoryWrapper.EBufferInfoCmd.PIXELFORMAT, ref bufInfo, ref sizeT);
                                 if (ecodeBuffInfo != Elvimex_FactoryWrapper.EFactoryError.Success)
                                 {
-                                    bufInfo.PixelFormat = Elvimex_FactoryWrapper.EPixelFormatType.PIXELFORMAT_MONO8;
+                                    bufInfo.PixelFormat = Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
                                 }
                                 iPixelType = Convert.ToUInt64(bufInfo.PixelFormat);
                                 iPixelType_Invalid = 0;
@@ -627,7 +627,7 @@ namespace VeldaRio
                                 }
                                 else
                                 {
-                                    imageInfo.PixelFormat = Elvimex_FactoryWrapper.EPixelFormatType.PIXELFORMAT_MONO8;
+                                    imageInfo.PixelFormat = Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
                                     if (ErrorCounter.CheckCount())
                                     camera.log.Warn(string.Format("Invalid PixelFormat Translation for {0}: setting to Mono8.",Elvimex_FactoryWrapper.EInternalPixelFormatType.PF_MONO8));
                                 }

@@ -14,7 +14,8 @@ namespace VeldaRio
             Transmitter,
             Receiver,
             Transceiver,
-            Peripheral
+            Peripheral,
+            Unknown
         }
 
         public enum RunScriptResult
@@ -104,7 +105,7 @@ namespace VeldaRio
 
                 
                 // Start Acquisition
-                if (camera._AcquisitionStartFlag != Elvimex_FactoryWrapper.EAcquisitionStart.NORMAL)
+                if (camera._AcquisitionStartFlag != Elvimex_FactoryWrapper.EAcqStartFlags.DEFAULT)
                 {
                     // This only logs a warning; the flag is still passed unchanged to the start
                     // call below.

@@ -65,14 +65,8 @@ namespace VeldaRio
         private Thread m_ScriptThread = null;
         private ScriptWork m_ScriptWork = null;
         private object displayLock = new object();
-        private bool bProcessWhiteBalance = false;
         private bool bReadOnly = false;
-        private int AWB_XOffset;
-        private int AWB_YOffset;
-        private int AWB_Width;
-        private int AWB_Height;
         private IntPtr _ChildWindowHandle = IntPtr.Zero;
-        private bool SaveNextImage = false;
         private GCHandle LastImageInfoGch;
         private GCHandle LastImageInfoCopyGch;
         private GCHandle LastRawImageInfoGch;
@@ -141,7 +135,7 @@ namespace VeldaRio
         /// <summary>
         /// ParallelProcessingMode - High performance multithreding during aquisition . GEV cameras only
         /// </summary>
-        private Elvimex_FactoryWrapper.EParallelProcessingMode m_ParallelProcessingMode = Elvimex_FactoryWrapper.EParallelProcessingMode.NoParallelProcessing;
+        private Elvimex_FactoryWrapper.EParallelProcessingMode m_ParallelProcessingMode = Elvimex_FactoryWrapper.EParallelProcessingMode.Disabled;
 
         public CLocalDevice m_ParentLocalDevice;
 
@@ -188,7 +182,7 @@ namespace VeldaRio
         /// <summary>
         /// The mode used for Asynchronous recording 
         /// </summary>
-        private AsyncImageRecordingMode _AsyncImageRecordingMode = AsyncImageRecordingMode.SaveFirstNImages;
+        private AsyncImageRecordingMode _AsyncImageRecordingMode = AsyncImageRecordingMode.List;
 
         private int _BusySkipCount = 0;
 

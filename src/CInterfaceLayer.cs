@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Collections.Generic;
-using Elvimex_FactoryWrapper;
+using static VeldaRio.Elvimex_FactoryWrapper;
 
 namespace VeldaRio
 {
@@ -153,7 +153,7 @@ namespace VeldaRio
             EFactoryError result = EFactoryError.Success;
             // The cameras are closed before the interface because they reside at it. The SDK
             // result is not checked, so Close always reports Success.
-            Elvimex_FactoryWrapper.Win32.J_GenTL_IFClose(TransportHandle, ItemHandle);
+            Elvimex_FactoryWrapper.J_GenTL_IFClose(TransportHandle, ItemHandle);
             // Both handles are cleared after the close, so later calls on this object pass zero
             // handles.
             ItemHandle = IntPtr.Zero;

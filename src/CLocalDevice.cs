@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
-using Elvimex_FactoryWrapper;
+using static VeldaRio.Elvimex_FactoryWrapper;
 using UIEditors;
 using VeldaRio;
 

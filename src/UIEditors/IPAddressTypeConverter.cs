@@ -31,7 +31,7 @@ namespace UIEditors
                 // that error.
                 IPAddress IP = IPAddress.Parse(value.ToString());
                 System.Byte[] bytes = IP.GetAddressBytes();
-                return (System.UInt32)(System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(bytes, 0)));
+                return (System.UInt32)(System.Net.IPAddress.HostToNetworkOrder(BitConverter.ToInt32(bytes, 0)));
             }
             return base.ConvertFrom(context, culture, value);
         }
