@@ -614,6 +614,7 @@ namespace VeldaRio
                     {
                         // Load local device settings from file
                         m_ParentLocalDevice.LoadSettings();
+                        m_ParentLocalDevice.RemoteCamera = this;
 
                         // An endianess of 0 selects little endian; other values leave
                         // m_IsBigEndian as it was.

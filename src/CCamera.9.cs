@@ -806,7 +806,7 @@ namespace VeldaRio
                                     // are copied, so the handler gets an array of exactly that
                                     // length.
                                     byte[] eventdata = new byte[DeviceEventData.GEV_EVENT_CMD_EventDataLength];
-                                    Array.Copy(DeviceEventData.GEV_EVENT_CMD_EventData, eventdata, DeviceEventData.GEV_EVENT_CMD_EventDataLength);
+                                    unsafe { Marshal.Copy((IntPtr)DeviceEventData.GEV_EVENT_CMD_EventData, eventdata, 0, eventdata.Length); }
                                     camera.HandleGEVEvent(camera,
                                                           DeviceEventData.GEV_EVENT_CMD_EventID,
                                                           DeviceEventData.GEV_EVENT_CMD_StreamChannelIndex,

@@ -1820,7 +1820,7 @@ namespace VeldaRio
         /// Contains the data of a device event
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
-        public struct DeviceEventData
+        public unsafe struct DeviceEventData
         {
             /// <summary>
             /// Explicit offsets describe the native event layout: EventID at 0, StreamChannelIndex
@@ -1838,12 +1838,11 @@ namespace VeldaRio
             [FieldOffset(14)]
             public ushort GEV_EVENT_CMD_EventDataLength;
             /// <summary>
-            /// SizeConst 540 fixes the length of the marshalled array. The ref Size passed to
-            /// J_Event_GetData should describe a block of this size.
+            /// A fixed buffer of 540 bytes keeps the struct blittable at the size the ref Size
+            /// passed to J_Event_GetData describes.
             /// </summary>
             [FieldOffset(16)]
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 540)]
-            public byte[] GEV_EVENT_CMD_EventData;
+            public fixed byte GEV_EVENT_CMD_EventData[540];
             // EVT_NEW_BUFFER_AVAILABLE
             [FieldOffset(0)]
             public IntPtr NEW_BUFFER_BufferHandle;
@@ -4586,9 +4585,9 @@ namespace VeldaRio
         public static EFactoryError J_Image_ProcessingInit(ref ImageInfo InputImageInfoRef, ref UndistortStruct UndistortParameters)
         {
             EFactoryError Error;
-            // The struct is passed by ref, but only a copy goes to native code. Anything native
-            // writes into that block is discarded by FreeHGlobal and is not copied back into
-            // UndistortParameters.
+            // The struct is passed by ref, but only a copy goes to native code. The block native
+            // fills (the map in InternalUndistortMap) is copied back into UndistortParameters
+            // before FreeHGlobal.
             IntPtr ParameterPointer = Marshal.AllocHGlobal(Marshal.SizeOf(UndistortParameters));
 
             try
@@ -4598,6 +4597,7 @@ namespace VeldaRio
                 // Uses function code LensDistortionMapInit (12) on the input image only. The map
                 // must be set up before a LensDistortion call can use it.
                 Error = J_Image_Processing(ref InputImageInfoRef, EProcessFunctionType.LensDistortionMapInit, ParameterPointer);
+                UndistortParameters = (UndistortStruct)Marshal.PtrToStructure(ParameterPointer, typeof(UndistortStruct));
             }
             finally
             {
