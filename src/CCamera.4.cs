@@ -135,6 +135,7 @@ namespace VeldaRio
             if (PrepareBuffer(BufferSize, BufferCount) == 0)
             {
                 Elvimex_FactoryWrapper.J_DataStream_Close(StreamHandle);
+                StreamHandle = IntPtr.Zero;
                 return false;
             }
 
@@ -181,6 +182,7 @@ namespace VeldaRio
             else
             {
                 Elvimex_FactoryWrapper.J_DataStream_Close(StreamHandle);
+                StreamHandle = IntPtr.Zero;
                 return false;
             }
 

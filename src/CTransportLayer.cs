@@ -89,6 +89,8 @@ namespace VeldaRio
             //check if disposed is already true.
             if (!this.disposed)
             { 
+                if (disposing)
+                    Close(true);
             }
             // dispose is now done
             this.disposed = true;
