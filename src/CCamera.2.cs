@@ -595,7 +595,7 @@ namespace VeldaRio
                 if (err == EFactoryError.AccessDenied)
                 {
                     err = J_Camera_OpenEx(FactoryHandle, CameraID, out CameraHandle, EDeviceAccessFlags.ReadOnly, McIP, iURLIndex);
-                    IsReadOnly = true;
+                    IsReadOnly = EFactoryError.Success == err;
                 }
 
                 // Even though we can control, we still should use GenTL to initialize special communication interface such as Ring Buffer Driver
