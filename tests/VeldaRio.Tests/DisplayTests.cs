@@ -40,13 +40,6 @@ namespace VeldaRio.Tests
             }
         }
 
-        static byte[] Bytes(ImageInfo info)
-        {
-            var b = new byte[info.ImageSize];
-            Marshal.Copy(info.ImageBuffer, b, 0, b.Length);
-            return b;
-        }
-
         /// <summary>Each ZOOM_POS event the caller gets, as "x,y@zoomX/zoomY".</summary>
         static List<string> ZoomEvents(CCamera cam)
         {
@@ -158,7 +151,7 @@ namespace VeldaRio.Tests
             EPixelFormatType rawFormat = 0;
             With(Sim.Bayer, (f, cam) =>
             {
-                cam.NewImageDelegate += (ref ImageInfo info) => { rawFormat = info.PixelFormat; raw = Bytes(info); };
+                cam.NewImageDelegate += (ref ImageInfo info) => { rawFormat = info.PixelFormat; raw = Sim.Bytes(info); };
                 cam.EnableColorInterpolation = false;
                 cam.LUT = new LUTInfo { LUTEntries = 256, PixelDepth = 8, Colors = 1, LutR = table };
                 cam.EnableLUT = true;
@@ -172,9 +165,9 @@ namespace VeldaRio.Tests
                 Assert.Equal(EPixelFormatType.GVSP_PIX_BAYRG8, rawFormat);
                 ImageInfo last = cam.LastFrameCopy, lastRaw = cam.LastRawFrameCopy;
                 Assert.Equal(EPixelFormatType.ELVIMEX_PIX_MONO8, last.PixelFormat); // the mosaic shown as grey
-                Assert.Equal(raw, Bytes(lastRaw));
+                Assert.Equal(raw, Sim.Bytes(lastRaw));
                 Assert.Equal(new uint[] { 120, 160, 120, 160 }, new[] { last.SizeX, last.SizeY, cam.SizeX, cam.SizeY });
-                byte[] shown = Bytes(last);
+                byte[] shown = Sim.Bytes(last);
                 // LUT, then 90° clockwise, then both flips: shown(x, y) = 255 - raw(159 - y, x)
                 for (int y = 0; y < 160; y++)
                     for (int x = 0; x < 120; x++)
@@ -201,7 +194,7 @@ namespace VeldaRio.Tests
                 cam.StopImageAcquisition();
                 Assert.Equal(EPixelFormatType.GVSP_PIX_BAYRG8, raw.PixelFormat); // interpolation on: kept as Bayer
                 // RGGB mosaic: the mean of each colour's sites, green the reference
-                byte[] px = Bytes(raw);
+                byte[] px = Sim.Bytes(raw);
                 Func<int, int, double> mean = (dy, dx) =>
                     Enumerable.Range(0, 60 * 80).Average(i => (double)px[(2 * (i / 80) + dy) * 160 + 2 * (i % 80) + dx]);
                 double red = mean(0, 0), green = mean(0, 1), blue = mean(1, 1);

@@ -15,13 +15,6 @@ namespace VeldaRio.Tests
             return info;
         }
 
-        static byte[] Bytes(ImageInfo info)
-        {
-            var b = new byte[info.ImageSize];
-            Marshal.Copy(info.ImageBuffer, b, 0, b.Length);
-            return b;
-        }
-
         static ColorCompensationROIStruct[] Rois(uint gainR, uint gainG)
         {
             var rois = new ColorCompensationROIStruct[10];
@@ -37,13 +30,13 @@ namespace VeldaRio.Tests
             try
             {
                 Assert.Equal(EFactoryError.Success, J_Image_Processing(ref img, new RedCompensationStruct { NumOfROI = 1, ColorCompensationROI = Rois(75, 100) }, false));
-                byte[] b = Bytes(img);
+                byte[] b = Sim.Bytes(img);
                 Assert.Equal(150, b[2]);           // red scaled to 75 % inside the ROI
                 Assert.Equal(100, b[1]);
                 Assert.Equal(200, b[(4 * 3) + 2]); // x = 4 lies outside
                 // green is not the strongest channel, so green compensation leaves the pixels alone
                 Assert.Equal(EFactoryError.Success, J_Image_Processing(ref img, new GreenCompensationStruct { NumOfROI = 1, ColorCompensationROI = Rois(100, 50) }, false));
-                Assert.Equal(b, Bytes(img));
+                Assert.Equal(b, Sim.Bytes(img));
                 var mono = Image(EPixelFormatType.GVSP_PIX_MONO8, 8, 4, i => 1);
                 Assert.NotEqual(EFactoryError.Success, J_Image_Processing(ref mono, new RedCompensationStruct { NumOfROI = 1, ColorCompensationROI = Rois(50, 100) }, false));
                 Marshal.FreeHGlobal(mono.ImageBuffer);
@@ -64,13 +57,13 @@ namespace VeldaRio.Tests
                 var identity = none;
                 Assert.Equal(EFactoryError.Success, J_Image_ProcessingInit(ref img, ref identity));
                 Assert.Equal(EFactoryError.Success, J_Image_Processing(ref img, ref outImg, identity, false));
-                Assert.Equal(Bytes(img), Bytes(outImg));
+                Assert.Equal(Sim.Bytes(img), Sim.Bytes(outImg));
                 Assert.Equal(EFactoryError.Success, J_Image_ProcessingFree(ref img, ref identity));
 
                 var barrel = new UndistortStruct { OpticalCenterX = 16, OpticalCenterY = 16, FocalLengthX = 32, FocalLengthY = 32, CoeffK1 = 0.5, InterpolationType = EInterpolationType.InterpolationBiLinear };
                 Assert.Equal(EFactoryError.Success, J_Image_ProcessingInit(ref img, ref barrel));
                 Assert.Equal(EFactoryError.Success, J_Image_Processing(ref img, ref outImg, barrel, true));
-                byte[] src = Bytes(img), dst = Bytes(outImg);
+                byte[] src = Sim.Bytes(img), dst = Sim.Bytes(outImg);
                 Assert.Equal(src[16 * 32 + 16], dst[16 * 32 + 16]); // the centre stays
                 Assert.NotEqual(src[2 * 32 + 2], dst[2 * 32 + 2]);  // a corner moves
                 Assert.Equal(EFactoryError.Success, J_Image_ProcessingFree(ref img, ref barrel));

@@ -42,13 +42,6 @@ namespace VeldaRio.Tests
             finally { cam.Close(); f.Close(); }
         }
 
-        static byte[] Bytes(ImageInfo i)
-        {
-            var b = new byte[i.ImageSize];
-            Marshal.Copy(i.ImageBuffer, b, 0, b.Length);
-            return b;
-        }
-
         /// <summary>A simulated Mono8 frame is a diagonal ramp; it starts at 3 x block id.</summary>
         static void AssertRamp(byte[] px, int start, bool flipped = false)
         {
@@ -104,10 +97,10 @@ namespace VeldaRio.Tests
                 cam.StopImageAcquisition();
 
                 ImageInfo raw = cam.LastRawFrameCopy;
-                byte[] rawPx = Bytes(raw);
+                byte[] rawPx = Sim.Bytes(raw);
                 AssertRamp(rawPx, 3 * (int)raw.BlockID);
                 ImageInfo last = cam.LastFrameCopy;
-                byte[] lastPx = Bytes(last);
+                byte[] lastPx = Sim.Bytes(last);
                 Assert.Equal(raw.BlockID, last.BlockID);
                 AssertRamp(lastPx, 3 * (int)last.BlockID, flipped: true);
 
@@ -155,7 +148,7 @@ namespace VeldaRio.Tests
                 Assert.Equal(EFactoryError.Success, cam.StartImageAcquisition(false, 4));
                 Assert.True(Sim.WaitFor(() => cam.FrameCounter >= 1));
                 cam.StopImageAcquisition();
-                byte[] raw = Bytes(cam.LastRawFrameCopy);   // RGGB mosaic
+                byte[] raw = Sim.Bytes(cam.LastRawFrameCopy);   // RGGB mosaic
                 string file = Path.Combine(dir, "colour.bmp");
                 Assert.Equal(EFactoryError.Success, cam.SaveLastFrame(file, ESaveFileFormat.Bmp, 0));
                 byte[] b = File.ReadAllBytes(file);
@@ -194,7 +187,7 @@ namespace VeldaRio.Tests
                 Assert.Equal(3, cam.TotalAsyncImagesRecordedCount);
                 Assert.False(cam.IsAsyncImageRecordingRunning);
                 lock (seen) Assert.Equal(new[] { seen[0], seen[3], seen[6] }, Blocks(cam));   // skip 2: frames 1, 4, 7
-                foreach (ImageInfo i in cam.GetAsyncRecordedImages()) AssertRamp(Bytes(i), 3 * (int)i.BlockID);
+                foreach (ImageInfo i in cam.GetAsyncRecordedImages()) AssertRamp(Sim.Bytes(i), 3 * (int)i.BlockID);
                 var img = new ImageInfo();
                 Assert.Equal(EFactoryError.Success, cam.GetAsyncRecordedImage(2, ref img));
                 Assert.Equal(Blocks(cam)[2], img.BlockID);

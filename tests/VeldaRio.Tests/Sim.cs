@@ -30,6 +30,14 @@ namespace VeldaRio.Tests
 
         public static CCamera Camera(CFactory f, string model) => f.CameraList.Find(c => c.ModelName == model);
 
+        /// <summary>The pixel bytes of an image.</summary>
+        public static byte[] Bytes(Elvimex_FactoryWrapper.ImageInfo info)
+        {
+            var b = new byte[info.ImageSize];
+            System.Runtime.InteropServices.Marshal.Copy(info.ImageBuffer, b, 0, b.Length);
+            return b;
+        }
+
         /// <summary>Polls until the condition holds or the timeout passes.</summary>
         public static bool WaitFor(Func<bool> condition, int ms = 5000)
         {
