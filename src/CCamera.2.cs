@@ -973,6 +973,8 @@ namespace VeldaRio
             LastImageInfo.ImageSize = 0;
             LastRawImageInfo.ImageSize = 0;
 
+            _NumOfDataStreams = 0;
+
             // Read-only mode is reset, so the next Open() tries control access again first.
             bReadOnly = false;
 

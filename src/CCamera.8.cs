@@ -375,8 +375,7 @@ namespace VeldaRio
             }
 
             /// <summary>
-            /// Any read or parse error is swallowed and an empty Script is returned. An empty
-            /// result can mean either a missing file or an invalid one.
+            /// Returns null when the file is missing or can't be read or parsed.
             /// </summary>
             public static Script LoadScript( string Filename )
             {
@@ -392,6 +391,7 @@ namespace VeldaRio
                 }
                 catch (Exception)
                 {
+                    scriptRead = null;
                 }
                 finally
                 {

@@ -135,6 +135,8 @@ namespace VeldaRio
             }
             catch (Exception)
             {
+                 if (fs != null)
+                     fs.Close();
                  // The file is saved under the cleaned name, matching the name the next load will
                  // look for.
                  SaveSettings(ref Settings, Filename);

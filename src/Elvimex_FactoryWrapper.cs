@@ -4311,7 +4311,7 @@ namespace VeldaRio
                 case EFactoryError.NoData:
                     throw new FactoryErrorException("No Data");
                 case EFactoryError.Error:
-                    throw new FactoryErrorException("Error");
+                    throw new FactoryErrorException("Generic Error");
                 case EFactoryError.InvalidParameter:
                     throw new FactoryErrorException("Invalid Parameter");
                 case EFactoryError.Timeout:

@@ -399,8 +399,7 @@ J_STATUS J_Image_GetAverage(ImageInfo *BufferInfo, RECT *MeasureRect, PixelValue
             }
     uint16_t bgr[3];
     for (int j = 0; j < 3; j++) {
-        uint64_t a = cnt[j] ? (sum[j] + cnt[j] / 2) / cnt[j] : 0;
-        bgr[2 - j] = a ? (uint16_t)a : 1;   /* never 0: the C# white balance divides by R and B */
+        bgr[2 - j] = cnt[j] ? (uint16_t)((sum[j] + cnt[j] / 2) / cnt[j]) : 0;
     }
     memcpy(RGBAverage, bgr, 6);
     free(m.s);

@@ -229,6 +229,7 @@ static void build(cam *c)
     for (int k = 0; k < 4; k++)
         ent(i, c->bayer ? PF_BAYER[k].name : PF_MONO[k].name, NULL, c->bayer ? PF_BAYER[k].v : PF_MONO[k].v, !k);
     if (c->bayer) ent(i, "Mono8", NULL, PF_MONO[0].v, 0);      /* on-camera luminance, as colour cameras have */
+    if (c->bayer) ent(i, "RGBa8", NULL, 0x02200016, 0);        /* colour with a fourth (alpha) plane */
     c->ix[X_REVX] = bnode(ifc, "ReverseX", "Mirrors the image horizontally");
 
     c->ix[X_MODE] = i = enode(ac, "AcquisitionMode", AM_RW, "Number of frames one AcquisitionStart delivers");

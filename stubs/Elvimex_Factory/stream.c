@@ -6,7 +6,8 @@
    event, and into the oldest queued buffer of every started stream a test image in the current
    PixelFormat, Width, Height, offsets and ReverseX (a diagonal ramp that moves 3 levels per frame,
    sensor-based so offsets move it; Bayer frames are an RGGB mosaic with R, G, B at 3/4, 1 and 1/2 of the
-   ramp; formats over 8 bits are 16-bit little-endian words at their bit depth). With ChunkModeActive the
+   ramp; RGBa8 frames carry those R, G, B in every pixel and, as alpha, a checkerboard of 16-pixel squares;
+   formats over 8 bits are 16-bit little-endian words at their bit depth). With ChunkModeActive the
    buffer is a chunk payload: image chunk, info chunk (OffsetX, OffsetY, Width, Height, PixelFormat,
    timestamp, frame id; big-endian) and GigE chunk trailers; such buffers report Width and Height 0 (as
    chunk-only payloads do), so the caller takes the geometry from the chunk features. A frame finding no
@@ -40,9 +41,10 @@ static void gen(uint8_t *p, const frm *f)
         unsigned r0 = f->oy + y + 3 * (unsigned)f->blk;
         const uint32_t *even = lut[f->bayer ? (y & 1) * 2 : 0], *odd = lut[f->bayer ? (y & 1) * 2 + 1 : 0];
         for (int x = 0; x < f->w; x++) {
-            unsigned X = f->ox + (f->revx ? f->w - 1 - x : x);
-            uint32_t v = (x & 1 ? odd : even)[(r0 + X) & 255];
-            if (bpp == 1) *p++ = v;
+            unsigned X = f->ox + (f->revx ? f->w - 1 - x : x), i = (r0 + X) & 255;
+            uint32_t v = (x & 1 ? odd : even)[i];
+            if (bpp == 4) *p++ = lut[0][i], *p++ = lut[1][i], *p++ = lut[3][i], *p++ = (X ^ (f->oy + y)) & 16 ? 255 : 64;
+            else if (bpp == 1) *p++ = v;
             else *p++ = v, *p++ = v >> 8;
         }
     }

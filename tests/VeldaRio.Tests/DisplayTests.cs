@@ -119,6 +119,42 @@ namespace VeldaRio.Tests
         }
 
         [Fact]
+        public void AlphaWindowShowsTheAlphaPlaneTopLevelAndInAChildControl()
+        {
+            Sim.NewSdkData();
+            var alphaImage = typeof(CCamera).GetField("ImageInfoAlphaChannel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            using (var form = new Form())
+            With(Sim.Bayer, (f, cam) =>
+            {
+                var panel = new Panel { Size = new Size(320, 240) };
+                form.Controls.Add(panel);
+                panel.CreateControl();
+                byte[] raw = null;
+                cam.NewImageDelegate += (ref ImageInfo info) => raw = Sim.Bytes(info);
+                Func<bool> alphaShown = () =>
+                {
+                    var alpha = (ImageInfo)alphaImage.GetValue(cam);
+                    byte[] r = raw;
+                    return alpha.ImageBuffer != IntPtr.Zero && r != null &&
+                           Sim.Bytes(alpha).SequenceEqual(Enumerable.Range(0, r.Length / 4).Select(i => r[4 * i + 3]));
+                };
+                cam.GetNode("PixelFormat").Value = "RGBa8";
+                try
+                {
+                    foreach (IntPtr parent in new[] { IntPtr.Zero, panel.Handle })
+                    {
+                        Assert.Equal(EFactoryError.Success, cam.StartImageAcquisition(true, 4, 0u, parent));
+                        Assert.NotEqual(IntPtr.Zero, cam.WindowHandle_AlphaChannel);
+                        Assert.True(Sim.WaitFor(alphaShown));
+                        cam.StopImageAcquisition();
+                        Assert.Equal(IntPtr.Zero, cam.WindowHandle_AlphaChannel);
+                    }
+                }
+                finally { cam.StopImageAcquisition(); cam.GetNode("PixelFormat").Value = "BayerRG8"; }
+            });
+        }
+
+        [Fact]
         public void WindowRectangleIsTakenFromTheWindowAtStopAndReadAtNextOpen()
         {
             string dir = Sim.NewSdkData();

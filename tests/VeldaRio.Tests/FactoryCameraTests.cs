@@ -120,6 +120,7 @@ namespace VeldaRio.Tests
             Assert.Equal(EDeviceConnectionType.Connected, mono.ConnectionStatus);
             Ok(mono.Close());
             Assert.False(mono.IsOpen);
+            Assert.Equal(EFactoryError.Error, mono.StartImageAcquisition(false, 4));   // no data stream once closed
             Assert.Equal(EDeviceConnectionType.Disconnected, mono.ConnectionStatus);
             Assert.Equal("Camera Connection Not Open", mono.ConfigModelName);
 

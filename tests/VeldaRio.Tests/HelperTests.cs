@@ -93,6 +93,12 @@ namespace VeldaRio.Tests
             Assert.Equal(9u, loaded.m_AcquisitionBufferCount);
             Assert.True(loaded.m_EnableMulticasting);
             Assert.Equal(0, loaded.m_DeviceEndianess);
+
+            File.WriteAllText(Path.Combine(dir, "LocalCam_bad.xml"), "not xml");   // rewritten with the defaults
+            CLocalDeviceSettings.LoadSettings(ref loaded, Path.Combine(dir, "LocalCam_bad.xml"));
+            var defaults = new CLocalDeviceSettings { m_AcquisitionBufferCount = 0 };
+            CLocalDeviceSettings.LoadSettings(ref defaults, Path.Combine(dir, "LocalCam_bad.xml"));
+            Assert.Equal(5u, defaults.m_AcquisitionBufferCount);
         }
     }
 }

@@ -165,6 +165,8 @@ namespace VeldaRio.Tests
             Script.SaveScript(file, script);
             With(Sim.Mono, cam =>
             {
+                Assert.Equal(RunScriptResult.UnableToLoadScript, cam.RunScript(file + ".missing"));
+                Assert.Contains(file + ".missing", cam.GetScriptErrorString());
                 Assert.Equal(RunScriptResult.Success, cam.RunScript(file));
                 Assert.True(Sim.WaitFor(() => cam.GetScriptProgress() == 20));   // 1 of 5 done, sleeping
                 Assert.Equal("Width", cam.GetScriptLastCommand().FeatureName);
