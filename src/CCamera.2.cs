@@ -554,6 +554,21 @@ namespace VeldaRio
                     // stops here.
                     if (iNumberOfURLs <= 0)
                         return EFactoryError.InvalidParameter;
+
+                    // Now set the desired URL to be used for Control
+                    if (EFactoryError.Success == err)
+                    {
+                        // An index outside the reported URL count is rejected before any URL is
+                        // selected; for example with 2 URLs only index 0 or 1 is accepted.
+                        if (iURLIndex >= 0 && iURLIndex < iNumberOfURLs)
+                        {
+                            err = J_GenTL_GetPortURLInfo(CameraHandle, iURLIndex);
+                        }
+                        else
+                        {
+                            return EFactoryError.InvalidParameter;
+                        }
+                    }
                 }
                 catch (System.EntryPointNotFoundException)
                 {
@@ -561,21 +576,6 @@ namespace VeldaRio
                     // where GenTL.J_GenTL_GetPortURLInfo is not yet supported
                     // => Default to normal control access method
                     iNumberOfURLs = 1;
-                }
-
-                // Now set the desired URL to be used for Control
-                if (EFactoryError.Success == err)
-                {
-                    // An index outside the reported URL count is rejected before any URL is
-                    // selected; for example with 2 URLs only index 0 or 1 is accepted.
-                    if (iURLIndex >= 0 && iURLIndex < iNumberOfURLs)
-                    {
-                        err = J_GenTL_GetPortURLInfo(CameraHandle, iURLIndex);
-                    }
-                    else
-                    {
-                        return EFactoryError.InvalidParameter;
-                    }
                 }
 
                 if (EFactoryError.Success == err)
@@ -1037,9 +1037,10 @@ namespace VeldaRio
             XmlSerializer mySerializer = new XmlSerializer(typeof(Rectangle));
             // The window rectangle is stored per camera, in a file keyed by MAC address under the
             // ELVIMEX_SDK_DATA folder.
-            StreamWriter myWriter = new StreamWriter(Environment.GetEnvironmentVariable("ELVIMEX_SDK_DATA") + "\\FrameWindow_" + _MACAddress + ".xml");
-            mySerializer.Serialize(myWriter, _LiveVideoWindowRectangle);
-            myWriter.Close();
+            using (StreamWriter myWriter = new StreamWriter(Environment.GetEnvironmentVariable("ELVIMEX_SDK_DATA") + "\\FrameWindow_" + _MACAddress + ".xml"))
+            {
+                mySerializer.Serialize(myWriter, _LiveVideoWindowRectangle);
+            }
         }
 
         private void LoadFrameWindow()

@@ -444,11 +444,16 @@ namespace VeldaRio
 				}
 
 				// The camera is started only after the stream thread and its buffers exist, so
-				// early frames have somewhere to land. If thread creation fails, everything opened
-				// so far is torn down.
+				// early frames have somewhere to land. If thread creation or the start command
+				// fails, everything opened so far is torn down.
 				if (CreateStreamThread(0, BitsPerPixel, BufferCount, 0))
 				{
-					StartAcquisition();
+					error = StartAcquisition();
+					if (Elvimex_FactoryWrapper.EFactoryError.Success != error)
+					{
+						StopImageAcquisition();
+						return error;
+					}
 					_IsAcquisitionRunning = true;
 				}
 				else
@@ -845,7 +850,12 @@ namespace VeldaRio
 				// Check whether or not the stream thread was created.
 				if (CreateStreamThread(0, BitsPerPixel, BufferCount, McIP))
 				{
-					StartAcquisition();
+					error = StartAcquisition();
+					if (Elvimex_FactoryWrapper.EFactoryError.Success != error)
+					{
+						StopImageAcquisition();
+						return error;
+					}
 					_IsAcquisitionRunning = true;
 				}
 				else

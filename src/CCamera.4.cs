@@ -352,8 +352,8 @@ namespace VeldaRio
                     imageBufferAligned = pBuffer + (16 - iMod16);
                 IntPtr pAlignedBuffer = new IntPtr(imageBufferAligned);
                 IntPtr hBuffer = IntPtr.Zero;
-                // A failed buffer is unpinned here because it was never added to the lists that
-                // UnPrepareBuffer frees.
+                // A failed buffer is unpinned here, and revoked once announced, because it was
+                // never added to the lists that UnPrepareBuffer frees.
                 if (Elvimex_FactoryWrapper.J_DataStream_AnnounceBuffer(StreamHandle, pAlignedBuffer, BufferSize, IntPtr.Zero, out hBuffer) != Elvimex_FactoryWrapper.EFactoryError.Success)
                 {
                     gchImageBuffer.Free();
@@ -362,6 +362,8 @@ namespace VeldaRio
                 //Queue Buffer
                 if (Elvimex_FactoryWrapper.J_DataStream_QueueBuffer(StreamHandle, hBuffer) != Elvimex_FactoryWrapper.EFactoryError.Success)
                 {
+                    IntPtr pBufferBase = IntPtr.Zero, pHandleBase = IntPtr.Zero;
+                    Elvimex_FactoryWrapper.J_DataStream_RevokeBuffer(StreamHandle, hBuffer, ref pBufferBase, ref pHandleBase);
                     gchImageBuffer.Free();
                     break;
                 }

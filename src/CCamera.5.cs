@@ -301,11 +301,13 @@ namespace VeldaRio
             if (EFactoryError.Success == J_Image_FromRawToImage(ref ImageInfo, ref ConvertedImageInfo,
                                                                  EColorInterpolationAlgorithm.BayerStandard,
                                                                  4096, 4096, 4096) &&
-                EFactoryError.Success == J_Image_GetAverage(ref ConvertedImageInfo, ref AOI, ref AverageColor))
+                EFactoryError.Success == J_Image_GetAverage(ref ConvertedImageInfo, ref AOI, ref AverageColor) &&
+                0 != AverageColor.BGR48_R && 0 != AverageColor.BGR48_B)
             {
                 // Green is the reference and is kept at 4096. Red and blue are scaled to match it.
                 // For example, with a green average of 1000 and a red average of 800, the red gain
-                // is 1000*4096/800 = 5120.
+                // is 1000*4096/800 = 5120. A region with no red or no blue leaves the gains as
+                // they are.
                 SetGain((uint)((AverageColor.BGR48_G * 4096) / AverageColor.BGR48_R),
                         4096,
                         (uint)((AverageColor.BGR48_G * 4096) / AverageColor.BGR48_B));

@@ -207,11 +207,12 @@ namespace VeldaRio
 
         internal void HandleGEVEvent(CCamera camera, UInt16 EventID, UInt16 StreamChannelIndex, UInt16 BlockID, UInt64 Timestamp, byte[] EventData)
         {
-            // The delegate is read twice. A remove running on another thread between the check and
-            // the Invoke could leave it null.
-            if (myGEVEventDelegate != null)
+            // The delegate is read once, so a remove running on another thread can't leave it null
+            // between the check and the Invoke.
+            Elvimex_FactoryWrapper.GEVEventCallBack handler = myGEVEventDelegate;
+            if (handler != null)
             {
-                myGEVEventDelegate.Invoke(camera, EventID, StreamChannelIndex, BlockID, Timestamp, EventData);
+                handler.Invoke(camera, EventID, StreamChannelIndex, BlockID, Timestamp, EventData);
             }
         }
         #endregion

@@ -162,8 +162,8 @@ namespace VeldaRio
 
                 // Allocate memory for ELVIMEX image structure an data buffer
                 status = J_Image_Malloc(ref LastImageInfo,ref tempImageInfo);
-                // On failure from here on the method returns at once. Any later step, including
-                // the free, does not run.
+                // On failure from here on the method returns at once, freeing the temporary image
+                // once it was allocated.
                 if (status != EFactoryError.Success)
                     return status;
 
@@ -171,12 +171,18 @@ namespace VeldaRio
                 // Uses global color interpolation algorithem settings of factory object
                 status = J_Image_FromRawToImage(ref LastImageInfo,ref tempImageInfo,myColorInterpolationAlgorithm, rgbSetting.RGain, rgbSetting.GGain, rgbSetting.BGain);
                 if (status != EFactoryError.Success)
+                {
+                    J_Image_Free(ref tempImageInfo);
                     return status;
+                }
 
                 //If Bayer conversion is active, always save the full RGB image
                 status = J_Image_SaveFileEx(ref tempImageInfo, FileName, FileFormat, EncoderParameter);
                 if (status != EFactoryError.Success)
+                {
+                    J_Image_Free(ref tempImageInfo);
                     return status;
+                }
 
                 status = J_Image_Free(ref tempImageInfo);
                 return status;
@@ -190,7 +196,7 @@ namespace VeldaRio
         /// <summary>
         /// Raw-frame counterpart of the format-aware SaveLastFrame. The Elvimex format is again
         /// written unconverted. The other formats are converted, saved and freed, and the method
-        /// reports Success whatever the individual native calls returned.
+        /// reports the result of the save.
         /// </summary>
         public EFactoryError SaveLastRawFrame(string FileName, ESaveFileFormat FileFormat, byte EncoderParameter)
         {
@@ -215,9 +221,9 @@ namespace VeldaRio
 
                 status = J_Image_SaveFileEx(ref tempImageInfo, FileName, FileFormat, EncoderParameter);
 
-                status = J_Image_Free(ref tempImageInfo);
+                J_Image_Free(ref tempImageInfo);
 
-                return EFactoryError.Success;
+                return status;
             }
             else
             {
@@ -566,7 +572,7 @@ namespace VeldaRio
             EFactoryError status = EFactoryError.Success;
             if (WindowHandle != IntPtr.Zero && _StretchLiveVideo)
             {
-                ImageOffset.X += stepSize;
+                ImageOffset.X = Math.Min(ImageOffset.X + stepSize, AcquisitionSize.Width);
                 ImageOffset.Y -= stepSize;
                 if (ImageOffset.Y < 0)
                 {
@@ -671,7 +677,7 @@ namespace VeldaRio
             EFactoryError status = EFactoryError.Success;
             if (WindowHandle != IntPtr.Zero && _StretchLiveVideo)
             {
-                ImageOffset.X += stepSize;
+                ImageOffset.X = Math.Min(ImageOffset.X + stepSize, AcquisitionSize.Width);
                 if (ImageOffset.X < 0)
                 {
                     ImageOffset.X = 0;
@@ -715,7 +721,7 @@ namespace VeldaRio
                 {
                     ImageOffset.X = 0;
                 }
-                ImageOffset.Y += stepSize;
+                ImageOffset.Y = Math.Min(ImageOffset.Y + stepSize, AcquisitionSize.Height);
 
                 status = J_Image_SetImageOffsetEx(WindowHandle, ref ImageOffset, ZoomRatioX, ZoomRatioY);
 
@@ -749,7 +755,7 @@ namespace VeldaRio
             EFactoryError status = EFactoryError.Success;
             if (WindowHandle != IntPtr.Zero && _StretchLiveVideo)
             {
-                ImageOffset.Y += stepSize;
+                ImageOffset.Y = Math.Min(ImageOffset.Y + stepSize, AcquisitionSize.Height);
 
                 status = J_Image_SetImageOffsetEx(WindowHandle, ref ImageOffset, ZoomRatioX, ZoomRatioY);
 
@@ -783,8 +789,8 @@ namespace VeldaRio
             EFactoryError status = EFactoryError.Success;
             if (WindowHandle != IntPtr.Zero && _StretchLiveVideo)
             {
-                ImageOffset.X += stepSize;
-                ImageOffset.Y += stepSize;
+                ImageOffset.X = Math.Min(ImageOffset.X + stepSize, AcquisitionSize.Width);
+                ImageOffset.Y = Math.Min(ImageOffset.Y + stepSize, AcquisitionSize.Height);
 
                 status = J_Image_SetImageOffsetEx(WindowHandle, ref ImageOffset, ZoomRatioX, ZoomRatioY);
 
@@ -899,7 +905,7 @@ namespace VeldaRio
                     linkSpeed = Convert.ToInt32(nodeValue);
                     // Converts Mbit/s to bytes per second. Example: 1000 Mbit/s becomes
                     // 125,000,000 B/s.
-                    bandwidthToUsePerSecond = linkSpeed * (1000000) / 8;//bytes per second
+                    bandwidthToUsePerSecond = linkSpeed * (1000000 / 8);//bytes per second
                 }
                 catch (Exception ex)
                 {

@@ -89,9 +89,10 @@ namespace VeldaRio
         
         public List<Elvimex_FactoryWrapper.ImageInfo> GetAsyncRecordedImages()
         {
-            // Returns the live list, not a copy, and does not take _RecordedImagesLock. Callers
-            // see later changes and clears.
-            return _RecordedImageList;
+            // Returns a copy taken under _RecordedImagesLock, so later changes and clears don't
+            // reach the caller's list.
+            lock (_RecordedImagesLock)
+                return new List<Elvimex_FactoryWrapper.ImageInfo>(_RecordedImageList);
         }
         
         /// <summary>

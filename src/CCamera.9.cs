@@ -478,9 +478,8 @@ namespace VeldaRio
                                         {
                                             ChunkInfoParameters = new Elvimex_FactoryWrapper.ChunkInfoParameterStruct[NumOfChunks];
                                             // The buffer holds NumOfChunks entries of the struct's
-                                            // marshalled size. The array is created only so its
-                                            // element size can be measured.
-                                            int cbBuffer = (int)(NumOfChunks * (UInt64)Marshal.SizeOf(ChunkInfoParameters[0]));
+                                            // marshalled size.
+                                            int cbBuffer = (int)(NumOfChunks * (UInt64)Marshal.SizeOf(typeof(Elvimex_FactoryWrapper.ChunkInfoParameterStruct)));
                                             IntPtr buff = Marshal.AllocHGlobal(cbBuffer);
                                             try
                                             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -409,11 +410,10 @@ namespace VeldaRio
 
                     // check if TL is gige vision
                     bool bIsTLGigE = false;
-                    Elvimex_FactoryWrapper.J_Is_GigE_Transport_Layer(TLHandle, ref bIsTLGigE);
+                    EFactoryErrorResult = Elvimex_FactoryWrapper.J_Is_GigE_Transport_Layer(TLHandle, ref bIsTLGigE);
 
                     #region Interfaces
-                    // This tests the result of getting the transport layer, which is always
-                    // Success at this point, so the dialog branch never runs.
+                    // A failed transport-type query asks whether to go on searching.
                     if (EFactoryErrorResult != EFactoryError.Success)
                     {
                         String ErrorMessage = String.Format("Error with J_Is_GigE_Transport_Layer:\n\t{0}\nContinue searching for devices?", GetFactoryErrorString(EFactoryErrorResult));
@@ -549,14 +549,15 @@ namespace VeldaRio
                                                                     && camera.DriverType == PreferredDriverType)
                                                                 {
                                                                     // The existing non-preferred entry is swapped for
-                                                                    // the preferred-driver camera. Only the interfaces
-                                                                    // of the current transport layer are searched for
-                                                                    // the old entry.
+                                                                    // the preferred-driver camera. The interfaces of
+                                                                    // every transport layer enumerated so far are
+                                                                    // searched for the old entry.
                                                                     CameraList[cameraIndex] = camera;
                                                                     // need to replace iterface list as well
-                                                                    for (int index = 0; index < TL.InterfaceList.Count; index++)
+                                                                    List<CInterfaceLayer> interfaces = TransportList.SelectMany(layer => layer.InterfaceList).Concat(TL.InterfaceList).ToList();
+                                                                    for (int index = 0; index < interfaces.Count; index++)
                                                                     {
-                                                                        CInterfaceLayer fInterface = TL.InterfaceList[index];
+                                                                        CInterfaceLayer fInterface = interfaces[index];
                                                                         for (int j = 0; j < fInterface.CameraList.Count; j++)
                                                                         {
                                                                             if (fInterface.CameraList[j].MACAddress.Equals(camera.MACAddress))

@@ -151,9 +151,9 @@ namespace VeldaRio
                 }
             }
             EFactoryError result = EFactoryError.Success;
-            // The cameras are closed before the interface because they reside at it. The SDK
-            // result is not checked, so Close always reports Success.
-            Elvimex_FactoryWrapper.J_GenTL_IFClose(TransportHandle, ItemHandle);
+            // The cameras are closed before the interface because they reside at it. Close
+            // reports the SDK result.
+            result = Elvimex_FactoryWrapper.J_GenTL_IFClose(TransportHandle, ItemHandle);
             // Both handles are cleared after the close, so later calls on this object pass zero
             // handles.
             ItemHandle = IntPtr.Zero;

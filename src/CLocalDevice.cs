@@ -79,7 +79,7 @@ namespace VeldaRio
                 {
                     string sType = t_CNode.Value.ToString();
                     // The type is upper-cased, so the checks below ignore case.
-                    sType = sType.ToUpper();
+                    sType = sType.ToUpperInvariant();
                     // GigE types use a substring test. CameraLink, CameraLinkHS and CoaXPress need
                     // an exact match, so "CL" does not also catch "CLHS". USB types use a
                     // substring test again.
@@ -383,11 +383,13 @@ namespace VeldaRio
         public CCamera RemoteCamera
         {
             get { return m_Camera; }
-            // Assigning null throws a NullReferenceException on the next line. A new camera
-            // immediately gets this device's shared acquisition settings.
+            // Assigning null only detaches the camera. A new camera immediately gets this
+            // device's shared acquisition settings.
             set 
             { 
                 m_Camera = value; 
+                if (m_Camera == null)
+                    return;
                 //apply all shared camera settings 
                 m_Camera.EnableMulticasting     = m_EnableMulticasting;
                 m_Camera.MulticastIPAddress     = m_MulticastAddress;
@@ -524,6 +526,10 @@ namespace VeldaRio
             set
             {
                 m_ManifestEntrySelector = value;
+                if (RemoteCamera != null)
+                {
+                    RemoteCamera.ManifestEntrySelector = m_ManifestEntrySelector;
+                }
             }
         }
 

@@ -107,13 +107,13 @@ namespace VeldaRio
                 if (index >= 0)
                     FinalString[index] = '_';
             }
-            Filename = FinalString.ToString();
+            string CleanedFilename = FinalString.ToString();
 
             XmlSerializer xsObject = new XmlSerializer(typeof(CLocalDeviceSettings));
                         
             try
             {
-                fs = new FileStream(Filename, FileMode.Open);
+                fs = new FileStream(CleanedFilename, FileMode.Open);
                 
                 Settings = (CLocalDeviceSettings)xsObject.Deserialize(fs);
 
@@ -137,8 +137,8 @@ namespace VeldaRio
             {
                  if (fs != null)
                      fs.Close();
-                 // The file is saved under the cleaned name, matching the name the next load will
-                 // look for.
+                 // SaveSettings cleans the given name the same way, so the file is saved under the
+                 // name the next load will look for.
                  SaveSettings(ref Settings, Filename);
             }
             finally

@@ -1145,7 +1145,7 @@ namespace VeldaRio
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.IFloatReg:
                         SizeOfRegister = Convert.ToUInt64(this.Length);
-                        DoubleArray = new double[SizeOfRegister / 4];
+                        DoubleArray = new double[SizeOfRegister / 8];
 
                         if(this.IsReadable)
                         {
@@ -1419,7 +1419,7 @@ namespace VeldaRio
                         {
                             BufferHandle = GCHandle.Alloc(value, GCHandleType.Pinned);
                             bufferPtr = BufferHandle.AddrOfPinnedObject();
-                            retFactoryError = Elvimex_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, bufferPtr, Math.Min(SizeOfRegister, Convert.ToUInt64(DoubleArray.Length*4)));
+                            retFactoryError = Elvimex_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, bufferPtr, Math.Min(SizeOfRegister, Convert.ToUInt64(DoubleArray.Length*8)));
                             BufferHandle.Free();
                         }
                         break;

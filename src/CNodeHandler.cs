@@ -62,8 +62,8 @@ namespace VeldaRio
             for (uint i = 0; i < numofSubFeatures; i++)
             {
                 IntPtr hchildNode = IntPtr.Zero;
-                Elvimex_FactoryWrapper.J_GenTL_GetSubFeatureByIndex(hPort, ParentFeatureName, i, ref hchildNode);
-                list.Add(new CNode(hchildNode));
+                if (Elvimex_FactoryWrapper.J_GenTL_GetSubFeatureByIndex(hPort, ParentFeatureName, i, ref hchildNode) == Elvimex_FactoryWrapper.EFactoryError.Success)
+                    list.Add(new CNode(hchildNode));
             }
             return list;
 

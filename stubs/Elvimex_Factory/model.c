@@ -213,6 +213,8 @@ static void build(cam *c)
     cmd(dc, "DeviceReset", SP_RESET, "Resets the device; it disconnects and connects again");
     i = add("UserRegister", NT_IRegister, AM_RW, dc, "16 bytes of user memory in the register space");
     N(i)->addr = 0xB000, N(i)->len = 16, N(i)->ns = NS_Custom, N(i)->vis = VIS_Guru;
+    i = add("UserFloats", NT_IFloatReg, AM_RW, dc, "Two doubles of user memory in the register space");
+    N(i)->addr = 0xB010, N(i)->len = 16, N(i)->ns = NS_Custom, N(i)->vis = VIS_Guru;
 
     inode(ifc, "SensorWidth", AM_RO, c->sensw, c->sensw, 1, c->sensw, "Width of the sensor in pixels");
     inode(ifc, "SensorHeight", AM_RO, c->sensh, c->sensh, 1, c->sensh, "Height of the sensor in pixels");
@@ -243,7 +245,7 @@ static void build(cam *c)
     cmd(ac, "AcquisitionStop", SP_STOP, "Stops the acquisition of frames");
     c->ix[X_FPS] = fnode(ac, "AcquisitionFrameRate", 1, 100, c->bayer ? 25 : 30, "Hz", "Frame rate of the acquisition");
     N(c->ix[X_FPS])->vis = VIS_Expert;
-    i = fnode(ac, "ExposureTime", 10, 1000000, 10000, "us", "Exposure time of each frame");
+    c->ix[X_EXP] = i = fnode(ac, "ExposureTime", 10, 1000000, 10000, "us", "Exposure time of each frame");
     N(i)->prec = 1, N(i)->rep = "Logarithmic";
 
     int gs = enode(anc, "GainSelector", AM_RW, "Selects which gain Gain controls");
@@ -256,7 +258,7 @@ static void build(cam *c)
     i = inode(tlc, "PayloadSize", AM_RO, 0, INT32_MAX, 1, 0, "Bytes per frame in the stream (image and chunks)");
     N(i)->sp = SP_PAYLOAD, N(i)->flags |= F_VOL, N(i)->unit = "B", N(i)->vis = VIS_Expert;
     if (c->gige) {
-        i = inode(tlc, "GevLinkSpeed", AM_RO, 1000, 1000, 1, 1000, "Speed of the network link");
+        i = inode(tlc, "GevLinkSpeed", AM_RO, c->bayer ? 2500 : 1000, c->bayer ? 2500 : 1000, 1, c->bayer ? 2500 : 1000, "Speed of the network link");
         N(i)->unit = "Mbps", N(i)->vis = VIS_Expert;
         i = inode(tlc, "GevSCPSPacketSize", AM_RW, 576, 9000, 4, 1500, "Size of the stream packets (register 0x0D04)");
         N(i)->addr = 0xD04, N(i)->len = 4, N(i)->unit = "B", N(i)->vis = VIS_Expert, N(i)->flags |= F_STREAM;

@@ -307,7 +307,7 @@ static J_STATUS reg(void *h, void *p, uint64_t len, int write)
     BEGIN(h);
     int am = sm_am(s, i);
     J_STATUS r = 0;
-    if (n->type != NT_IRegister) r = sm_gerr(n, "Node is not a register");
+    if (n->type != NT_IRegister && n->type != NT_IFloatReg) r = sm_gerr(n, "Node is not a register");
     else if (len > n->len) r = sm_gerr(n, "Length %llu is larger than the register (%u bytes)", (unsigned long long)len, n->len);
     else if (write ? am != AM_RW && am != AM_WO : am != AM_RW && am != AM_RO)
         r = sm_gerr(n, "Node is not %s", write ? "writable" : "readable");

@@ -70,7 +70,7 @@ typedef struct cam {
     uint64_t t0;                           /* monotonic ns at power-on */
     int ix[16];                            /* indices of the nodes the model itself uses (X_*) */
 } cam;
-enum { X_W, X_H, X_OX, X_OY, X_PF, X_MODE, X_COUNT, X_FPS, X_CHUNK, X_REVX, X_EVNOT, X_DKEY, X_GKEY, X_GMASK, X_GAIN };
+enum { X_W, X_H, X_OX, X_OY, X_PF, X_MODE, X_COUNT, X_FPS, X_CHUNK, X_REVX, X_EVNOT, X_DKEY, X_GKEY, X_GMASK, X_GAIN, X_EXP };
 extern cam sm_cams[NCAM];
 extern pthread_mutex_t sm_G;
 #define LOCK() pthread_mutex_lock(&sm_G)

@@ -5,8 +5,8 @@
    frame every 1/AcquisitionFrameRate: block id and timestamp from the camera's tick counter, a FrameStart
    event, and into the oldest queued buffer of every started stream a test image in the current
    PixelFormat, Width, Height, offsets and ReverseX (a diagonal ramp that moves 3 levels per frame,
-   sensor-based so offsets move it; Bayer frames are an RGGB mosaic with R, G, B at 3/4, 1 and 1/2 of the
-   ramp; RGBa8 frames carry those R, G, B in every pixel and, as alpha, a checkerboard of 16-pixel squares;
+   sensor-based so offsets move it, scaled by ExposureTime / 10 ms; Bayer frames are an RGGB mosaic
+   with R, G, B at 3/4, 1 and 1/2 of the ramp; RGBa8 frames carry those R, G, B in every pixel and, as alpha, a checkerboard of 16-pixel squares;
    formats over 8 bits are 16-bit little-endian words at their bit depth). With ChunkModeActive the
    buffer is a chunk payload: image chunk, info chunk (OffsetX, OffsetY, Width, Height, PixelFormat,
    timestamp, frame id; big-endian) and GigE chunk trailers; such buffers report Width and Height 0 (as
@@ -15,6 +15,7 @@
    revoke and close wait for that, so no buffer is touched after StopAcquisition or RevokeBuffer. */
 #include "sim.h"
 #include <errno.h>
+#include <math.h>
 #include <stdlib.h>
 
 /* ------------------------------------------------------------------ test image */
@@ -28,7 +29,7 @@ static int depth(uint64_t pf)
     return 8;
 }
 
-typedef struct { int w, h, ox, oy, revx, bayer; uint64_t pf, ts, blk; size_t img; } frm;
+typedef struct { int w, h, ox, oy, revx, bayer; uint64_t pf, ts, blk; size_t img; double light; } frm;
 
 static void gen(uint8_t *p, const frm *f)
 {
@@ -36,7 +37,7 @@ static void gen(uint8_t *p, const frm *f)
     uint32_t maxv = (1u << depth(f->pf)) - 1, lut[4][256];
     int bpp = sm_bpp(f->pf);
     for (int k = 0; k < 4; k++)
-        for (int v = 0; v < 256; v++) lut[k][v] = (uint32_t)((uint64_t)v * (f->bayer ? scale[k] : 4) * maxv / 1020);
+        for (int v = 0; v < 256; v++) lut[k][v] = (uint32_t)fmin(maxv, (double)v * (f->bayer ? scale[k] : 4) * maxv * f->light / 1020);
     for (int y = 0; y < f->h; y++) {
         unsigned r0 = f->oy + y + 3 * (unsigned)f->blk;
         const uint32_t *even = lut[f->bayer ? (y & 1) * 2 : 0], *odd = lut[f->bayer ? (y & 1) * 2 + 1 : 0];
@@ -91,7 +92,7 @@ buf *sm_pop_out(ds *d)
 static void frame(cam *c, cblist *l)
 {
     frm f = { (int)sm_val(c, X_W), (int)sm_val(c, X_H), (int)sm_val(c, X_OX), (int)sm_val(c, X_OY),
-              (int)sm_val(c, X_REVX), 0, (uint64_t)sm_val(c, X_PF), sm_ticks(c), ++c->block, 0 };
+              (int)sm_val(c, X_REVX), 0, (uint64_t)sm_val(c, X_PF), sm_ticks(c), ++c->block, 0, sm_valf(c, X_EXP) / 10000 };
     int chunk = sm_val(c, X_CHUNK) != 0, nf = 0;
     buf *fill[16];
     f.bayer = c->bayer && (f.pf & 0xFFFF) > 7;           /* Mono8..Mono16 ids are 1, 3, 5, 7 */

@@ -120,7 +120,7 @@ namespace VeldaRio.Tests
         [Fact]
         public void GenericDeviceDeliversFrames()
         {
-            WithCamera(Sim.Generic, new[] { "PixelFormat" }, (cam, frames) =>
+            WithCamera(Sim.Generic, new[] { "PixelFormat", "ChunkModeActive" }, (cam, frames) =>
             {
                 Set(cam, "PixelFormat", "Mono16");
                 cam.AcquisitionCount = 3;
@@ -133,6 +133,19 @@ namespace VeldaRio.Tests
                 Assert.Equal(frames[0].Info.BlockID + 2, frames[2].Info.BlockID);
                 Assert.NotEqual(frames[0].Data, frames[1].Data);
                 Assert.Equal(3UL, cam.FrameCounter);
+
+                // chunk mode switched off while the stream runs: the frames go on, without chunks
+                cam.StopImageAcquisition();
+                cam.AcquisitionCount = uint.MaxValue;
+                Set(cam, "ChunkModeActive", true);
+                Assert.Equal(EFactoryError.Success, cam.StartImageAcquisition(false, 3));
+                Assert.True(Sim.WaitFor(() => Count(frames) > 4));
+                cam.GetNode("AcquisitionStop").ExecuteCommand();
+                Set(cam, "ChunkModeActive", false);
+                int n = Count(frames);
+                cam.GetNode("AcquisitionStart").ExecuteCommand();
+                Assert.True(Sim.WaitFor(() => Count(frames) > n + 4));   // past the 3 buffers filled before the switch
+                Assert.Equal(new ulong[] { 160, 120, 160 * 120 * 2 }, new ulong[] { frames[n + 4].Info.SizeX, frames[n + 4].Info.SizeY, frames[n + 4].Info.ImageSize });
             });
         }
 

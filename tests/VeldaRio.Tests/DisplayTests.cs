@@ -239,6 +239,23 @@ namespace VeldaRio.Tests
                 Assert.InRange(r / (green * 4096 / red), 0.98, 1.02);
                 Assert.InRange(b / (green * 4096 / blue), 0.98, 1.02);
 
+                // over a black image (shortest exposure) the gains stay and the frames go on
+                cam.GetNode("ExposureTime").Value = 10.0;
+                try
+                {
+                    ulong k = cam.FrameCounter;
+                    Assert.Equal(EFactoryError.Success, cam.StartImageAcquisition(false, 4));
+                    Assert.True(Sim.WaitFor(() => cam.FrameCounter >= k + 5));   // past the frames taken before
+                    cam.ExecuteWhiteBalance(0, 0, 160, 120);
+                    Assert.Equal(0, Sim.Bytes(cam.LastRawFrameCopy).Max());
+                    Assert.True(Sim.WaitFor(() => cam.FrameCounter >= k + 8));
+                    cam.StopImageAcquisition();
+                }
+                finally { cam.GetNode("ExposureTime").Value = 10000.0; }
+                uint r1 = 0, g1 = 0, b1 = 0;
+                cam.GetGain(ref r1, ref g1, ref b1);
+                Assert.Equal(new[] { r, g, b }, new[] { r1, g1, b1 });
+
                 CCamera mono = Sim.Camera(f, Sim.Mono);
                 Assert.Equal(EFactoryError.Success, mono.Open());
                 mono.SetGain(1, 2, 3);

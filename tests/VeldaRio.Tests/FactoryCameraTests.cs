@@ -152,6 +152,12 @@ namespace VeldaRio.Tests
             owner.Close();
             Ok(other.Open());
             Assert.False(other.IsReadOnly);
+            other.Close();
+            // a read-only connection can't start the camera, and both starts say so
+            Ok(other.Open(EDeviceAccessFlags.ReadOnly, 0));
+            Assert.Equal(EFactoryError.GenICamError, other.StartImageAcquisition(false, 2));
+            Assert.Equal(EFactoryError.GenICamError, other.StartImageAcquisition(false, 2, 0u));
+            Assert.False(other.IsGrabbing);
         }
 
         [Fact]
@@ -173,6 +179,9 @@ namespace VeldaRio.Tests
 
             local.AcquisitionBufferCount = 12;
             Assert.Equal(12u, cam.AcquisitionBufferCount);
+            local.ManifestEntrySelector = 2;
+            Assert.Equal(2u, cam.ManifestEntrySelector);
+            local.ManifestEntrySelector = 1;
             cam.Close();
             var saved = new CLocalDeviceSettings();
             CLocalDeviceSettings.LoadSettings(ref saved, file);
@@ -181,6 +190,9 @@ namespace VeldaRio.Tests
             Ok(cam.Open());
             Assert.Equal(12u, cam.AcquisitionBufferCount);
             local.AcquisitionBufferCount = cam.m_ParentLocalDevice.AcquisitionBufferCount = 5;   // finalizers save these too
+            local.RemoteCamera = null;   // detached: its settings no longer reach the camera
+            local.AcquisitionBufferCount = 7;
+            Assert.Equal(5u, cam.AcquisitionBufferCount);
 
             Ok(gen.Open());
             Assert.Equal(0, gen.m_ParentLocalDevice.DeviceEndianess);
@@ -235,6 +247,10 @@ namespace VeldaRio.Tests
             cam.GetNode("GevSCPSPacketSize").Value = 9000;
             Assert.Equal(17715, cam.EstimatedInterPacketDelay(30));
             cam.GetNode("GevSCPSPacketSize").Value = 1500;
+            // 1024x768 Bayer in 540 packets over a 2.5 Gbit/s link
+            CCamera bayer = Sim.Camera(f, Sim.Bayer);
+            Ok(bayer.Open());
+            Assert.Equal(6726, bayer.EstimatedInterPacketDelay(30));
         }
 
         [Fact]

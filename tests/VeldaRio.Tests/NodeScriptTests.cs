@@ -65,6 +65,10 @@ namespace VeldaRio.Tests
                 cam.GetNode("AcquisitionStop").ExecuteCommand();
                 Assert.Equal(EConfAccessMode.RW, cam.GetNode("Width").AccessMode);
                 reg.Value = oldReg;
+                CNode floats = cam.GetNode("UserFloats");   // a 16-byte float register: two doubles
+                floats.Value = new[] { 1.5, -2.25 };
+                Assert.Equal(new[] { 1.5, -2.25 }, (double[])floats.Value);
+                floats.Value = new double[2];
             }, "Width", 1280L, "ExposureTime", 10000.0, "PixelFormat", "Mono8", "ReverseX", false, "DeviceUserID", "MonoCam");
         }
 

@@ -112,6 +112,7 @@ namespace VeldaRio.Tests
                 Assert.Equal(lastPx, TiffPixels(F("last2.tif")));
                 Assert.Equal(EFactoryError.Success, cam.SaveLastRawFrame(F("raw2.bmp"), ESaveFileFormat.Bmp, 0));
                 Assert.Equal(rawPx, BmpPixels(F("raw2.bmp")));
+                Assert.NotEqual(EFactoryError.Success, cam.SaveLastRawFrame(F("missing/raw3.bmp"), ESaveFileFormat.Bmp, 0));   // no such folder
                 Assert.Equal(EFactoryError.Success, cam.SaveLastFrameRaw(F("last.raw")));
                 Assert.Equal(lastPx, File.ReadAllBytes(F("last.raw")));
                 Assert.Equal(EFactoryError.Success, cam.SaveLastRawFrameRaw(F("raw.raw")));
