@@ -258,7 +258,8 @@ static void build(cam *c)
     i = inode(tlc, "PayloadSize", AM_RO, 0, INT32_MAX, 1, 0, "Bytes per frame in the stream (image and chunks)");
     N(i)->sp = SP_PAYLOAD, N(i)->flags |= F_VOL, N(i)->unit = "B", N(i)->vis = VIS_Expert;
     if (c->gige) {
-        i = inode(tlc, "GevLinkSpeed", AM_RO, c->bayer ? 2500 : 1000, c->bayer ? 2500 : 1000, 1, c->bayer ? 2500 : 1000, "Speed of the network link");
+        int mbps = c->bayer ? 2500 : 1000;
+        i = inode(tlc, "GevLinkSpeed", AM_RO, mbps, mbps, 1, mbps, "Speed of the network link");
         N(i)->unit = "Mbps", N(i)->vis = VIS_Expert;
         i = inode(tlc, "GevSCPSPacketSize", AM_RW, 576, 9000, 4, 1500, "Size of the stream packets (register 0x0D04)");
         N(i)->addr = 0xD04, N(i)->len = 4, N(i)->unit = "B", N(i)->vis = VIS_Expert, N(i)->flags |= F_STREAM;

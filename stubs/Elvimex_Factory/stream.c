@@ -1,18 +1,19 @@
 /* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: data streams,
-   buffers and the frame producer (spec section E), plus chunk attach/update/detach.
-   One producer thread per camera runs while at least one of its streams is started. While the camera
-   acquires (AcquisitionStart .. AcquisitionStop or the end of a SingleFrame/MultiFrame count) it makes a
-   frame every 1/AcquisitionFrameRate: block id and timestamp from the camera's tick counter, a FrameStart
+   buffers and the frame producer (spec section E), plus chunk attach/update/detach. One producer
+   thread per camera runs while at least one of its streams is started. While the camera acquires
+   (AcquisitionStart .. AcquisitionStop or the end of a SingleFrame/MultiFrame count) it makes a frame
+   every 1/AcquisitionFrameRate: block id and timestamp from the camera's tick counter, a FrameStart
    event, and into the oldest queued buffer of every started stream a test image in the current
    PixelFormat, Width, Height, offsets and ReverseX (a diagonal ramp that moves 3 levels per frame,
    sensor-based so offsets move it, scaled by ExposureTime / 10 ms; Bayer frames are an RGGB mosaic
-   with R, G, B at 3/4, 1 and 1/2 of the ramp; RGBa8 frames carry those R, G, B in every pixel and, as alpha, a checkerboard of 16-pixel squares;
-   formats over 8 bits are 16-bit little-endian words at their bit depth). With ChunkModeActive the
-   buffer is a chunk payload: image chunk, info chunk (OffsetX, OffsetY, Width, Height, PixelFormat,
-   timestamp, frame id; big-endian) and GigE chunk trailers; such buffers report Width and Height 0 (as
-   chunk-only payloads do), so the caller takes the geometry from the chunk features. A frame finding no
-   queued buffer counts as lost (underrun). Buffers are filled outside the lock in state B_FILL; stop,
-   revoke and close wait for that, so no buffer is touched after StopAcquisition or RevokeBuffer. */
+   with R, G, B at 3/4, 1 and 1/2 of the ramp; RGBa8 frames carry those R, G, B in every pixel and, as
+   alpha, a checkerboard of 16-pixel squares; formats over 8 bits are 16-bit little-endian words at
+   their bit depth). With ChunkModeActive the buffer is a chunk payload: image chunk, info chunk
+   (OffsetX, OffsetY, Width, Height, PixelFormat, timestamp, frame id; big-endian) and GigE chunk
+   trailers; such buffers report Width and Height 0 (as chunk-only payloads do), so the caller takes
+   the geometry from the chunk features. A frame finding no queued buffer counts as lost (underrun).
+   Buffers are filled outside the lock in state B_FILL; stop, revoke and close wait for that, so no
+   buffer is touched after StopAcquisition or RevokeBuffer. */
 #include "sim.h"
 #include <errno.h>
 #include <math.h>
