@@ -1,5 +1,5 @@
 /* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: the shared
-   types, enums and struct layouts that the C# wrapper marshals (from native-spec.md, section 2). */
+   types, enums and struct layouts that the C# wrapper marshals. */
 #ifndef ELVIMEX_H
 #define ELVIMEX_H
 #include <stdint.h>

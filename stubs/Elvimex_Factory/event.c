@@ -1,5 +1,5 @@
 /* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: condition objects
-   and event registrations (spec section F). A condition counts the signals the simulated devices post
+   and event registrations. A condition counts the signals the simulated devices post
    (one per queued event or delivered buffer); J_Event_SignalCondition from the caller only makes sure
    one is pending, so the C# "re-signal while the queue is not empty" loop causes no spurious wake-ups.
    J_Event_ExitCondition makes every present and later wait return WaitExit. Conditions wait on the

@@ -1,5 +1,5 @@
-/* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: the factory
-   (spec section A), GenTL enumeration, local device and port (B) and the camera functions (C) except
+/* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: the factory,
+   GenTL enumeration, local device and port and the camera functions except
    data streams and chunks (stream.c).
 
    Discovery: transport layer "ElvimexGevTL" (GigE Vision) has the interfaces "FD::eth0" (filter driver)

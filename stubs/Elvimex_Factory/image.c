@@ -1,7 +1,7 @@
 /* Stand-in for the vendor camera SDK (Elvimex_Factory.dll): the image library. Pixel-format mapping,
    conversion (Bayer to BGR with R/G/B gains), alpha extraction, LUT, rotate, flip, average, saving
    (TIFF, BMP, JPEG through libjpeg, an "Elvimex" raw file with a header, raw bytes) and processing
-   (red/green compensation, lens undistortion). Written from native-spec.md (3.G) and the C# callers.
+   (red/green compensation, lens undistortion).
 
    Pixel formats are the GVSP/PFNC codes of EPixelFormatType; bit 31 (the ELVIMEX_PIX_* / PF_* forms) is
    ignored when reading a format. Conversion outputs: mono stays mono at its bit depth (packed forms are

@@ -1,5 +1,5 @@
 /* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: the J_Node_*
-   functions (spec section D) on the simulated feature trees. A node handle names a node in the node map
+   functions on the simulated feature trees. A node handle names a node in the node map
    of one open camera session, so access (read-only sessions), imposed access/visibility and callbacks
    are per session, while values live in the device. Callbacks run after the model lock is released. */
 #include "sim.h"

@@ -1,5 +1,5 @@
 /* Stand-in for the vendor camera SDK (Elvimex_Factory.dll) and its simulated cameras: data streams,
-   buffers and the frame producer (spec section E), plus chunk attach/update/detach. One producer
+   buffers and the frame producer, plus chunk attach/update/detach. One producer
    thread per camera runs while at least one of its streams is started. While the camera acquires
    (AcquisitionStart .. AcquisitionStop or the end of a SingleFrame/MultiFrame count) it makes a frame
    every 1/AcquisitionFrameRate: block id and timestamp from the camera's tick counter, a FrameStart

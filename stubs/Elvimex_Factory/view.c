@@ -2,7 +2,7 @@
    nothing: a window is a record of its frame rectangle, maximum image size, parent, options, image
    offset and zoom, callback, and the last image shown (a copy) with a count of images shown. Offset
    and zoom changes are reported to the registered callback as J_IVW_CB_ZOOM_POS, without holding the
-   lock, since the C# callback calls J_Image_GetImageOffsetEx. Written from native-spec.md (3.H). */
+   lock, since the C# callback calls J_Image_GetImageOffsetEx. */
 #include "elvimex.h"
 #include <pthread.h>
 #include <stdlib.h>
