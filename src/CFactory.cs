@@ -107,17 +107,13 @@ namespace VeldaRio
 
             public EFactoryError Open()
         {
-            EFactoryError ErrorCode = EFactoryError.Success;
             // An empty registry file name is passed through to the native open call.
-            ErrorCode = Open("");          
-            return ErrorCode;
+            return Open("");
         }
 
         public EFactoryError Open(string RegistryFile)
         {
-            EFactoryError ErrorCode = EFactoryError.Success;
-            ErrorCode = J_Factory_Open(RegistryFile, out FactoryHandle);           
-            return ErrorCode;
+            return J_Factory_Open(RegistryFile, out FactoryHandle);
         }
         #endregion
 
@@ -145,15 +141,13 @@ namespace VeldaRio
                 {                
                     foreach (CTransportLayer TL in TransportList)
                     {
-                        bool forceTLGigeFilterRelease = false;
-                        TL.Close(forceTLGigeFilterRelease);
+                        TL.Close(false);
                     }
                     TransportList.Clear();
                 }              
             }
 
-            EFactoryError ErrorCode = EFactoryError.Success;
-            ErrorCode = J_Factory_Close(FactoryHandle);
+            EFactoryError ErrorCode = J_Factory_Close(FactoryHandle);
             // Zeroed so that a later Close or the finalizer passes a zero handle rather than the
             // one just closed.
             FactoryHandle = IntPtr.Zero;
@@ -169,13 +163,11 @@ namespace VeldaRio
         {
             get
             {              
-                EFactoryError ErrorCode = EFactoryError.Success;
                 // The buffer capacity is passed as the size. A longer value comes back as an error
                 // code and throws, rather than being silently truncated.
                 StringBuilder TempString = new StringBuilder(100);
                 int Size = TempString.Capacity;
-                ErrorCode =  J_Factory_GetInfo(EFactoryInfoType.Version, TempString, ref Size);
-                ThrowFactoryException(ErrorCode);
+                ThrowFactoryException(J_Factory_GetInfo(EFactoryInfoType.Version, TempString, ref Size));
           
                 return TempString.ToString();
             }
@@ -185,11 +177,9 @@ namespace VeldaRio
         {
             get
             {
-                EFactoryError ErrorCode = EFactoryError.Success;
                 StringBuilder TempString = new StringBuilder(100);
                 int Size = TempString.Capacity;
-                ErrorCode = J_Factory_GetInfo(EFactoryInfoType.BuildDate, TempString, ref Size);
-                ThrowFactoryException(ErrorCode);
+                ThrowFactoryException(J_Factory_GetInfo(EFactoryInfoType.BuildDate, TempString, ref Size));
 
                 return TempString.ToString();
             }
@@ -199,11 +189,9 @@ namespace VeldaRio
         {
             get
             {
-                EFactoryError ErrorCode = EFactoryError.Success;
                 StringBuilder TempString = new StringBuilder(100);
                 int Size = TempString.Capacity;
-                ErrorCode = J_Factory_GetInfo(EFactoryInfoType.BuildTime, TempString, ref Size);
-                ThrowFactoryException(ErrorCode);
+                ThrowFactoryException(J_Factory_GetInfo(EFactoryInfoType.BuildTime, TempString, ref Size));
 
                 return TempString.ToString();
             }
@@ -213,11 +201,9 @@ namespace VeldaRio
         {
             get
             {
-                EFactoryError ErrorCode = EFactoryError.Success;
                 StringBuilder TempString = new StringBuilder(100);
                 int Size = TempString.Capacity;
-                ErrorCode = J_Factory_GetInfo(EFactoryInfoType.Manufacturer, TempString, ref Size);
-                ThrowFactoryException(ErrorCode);
+                ThrowFactoryException(J_Factory_GetInfo(EFactoryInfoType.Manufacturer, TempString, ref Size));
 
                 return TempString.ToString();
             }
@@ -234,15 +220,13 @@ namespace VeldaRio
         {
             get
             {
-                EFactoryError ErrorCode = EFactoryError.Success;
                 UInt32 supposedNumOfCameras = 0;
                 // Once a device list has been built, the cached count is returned and the native
                 // count is never queried, because CameraList is never null.
                 if (CameraList != null)
                     return (uint)CameraList.Count;
 
-                ErrorCode = J_Factory_GetNumOfCameras(FactoryHandle, ref supposedNumOfCameras);
-                ThrowFactoryException(ErrorCode);
+                ThrowFactoryException(J_Factory_GetNumOfCameras(FactoryHandle, ref supposedNumOfCameras));
 
                 return supposedNumOfCameras;
             }
@@ -261,10 +245,10 @@ namespace VeldaRio
             // pinned until Free, so the native side can write into it.
             int ActionCommandArraySize = (int)NumOfAcksExpected * Marshal.SizeOf(typeof(ActionCommandAck));
             byte[] ArrayOfAcks = new byte[ActionCommandArraySize];
-            GCHandle ArrayOfAcksPtr;
-            ArrayOfAcksPtr = GCHandle.Alloc(ArrayOfAcks, GCHandleType.Pinned);
+            GCHandle ArrayOfAcksHandle;
+            ArrayOfAcksHandle = GCHandle.Alloc(ArrayOfAcks, GCHandleType.Pinned);
 
-            EFactoryError EFactoryErrorResult = J_Factory_SendActionCommand(FactoryHandle, DeviceKey, GroupKey, GroupMask, ArrayOfAcksPtr.AddrOfPinnedObject(), ref NumOfAcksExpectedValue);
+            EFactoryError EFactoryErrorResult = J_Factory_SendActionCommand(FactoryHandle, DeviceKey, GroupKey, GroupMask, ArrayOfAcksHandle.AddrOfPinnedObject(), ref NumOfAcksExpectedValue);
             if (EFactoryErrorResult == EFactoryError.Success)
             {
                 // AckBufferArray is replaced only on success; on failure the caller's array is
@@ -272,12 +256,12 @@ namespace VeldaRio
                 AckBufferArray = new ActionCommandAck[NumOfAcksExpectedValue];
                 for (int Index = 0; Index < NumOfAcksExpectedValue; Index++)
                 {
-                    IntPtr Result = (IntPtr)((IntPtr)ArrayOfAcksPtr.AddrOfPinnedObject() + (Index * Marshal.SizeOf(typeof(ActionCommandAck))));
-                    AckBufferArray[Index] = (ActionCommandAck)Marshal.PtrToStructure(Result, typeof(ActionCommandAck));
+                    IntPtr AckAddress = ArrayOfAcksHandle.AddrOfPinnedObject() + (Index * Marshal.SizeOf(typeof(ActionCommandAck)));
+                    AckBufferArray[Index] = (ActionCommandAck)Marshal.PtrToStructure(AckAddress, typeof(ActionCommandAck));
                 }
 
             }
-            ArrayOfAcksPtr.Free();
+            ArrayOfAcksHandle.Free();
 
             return EFactoryErrorResult;
         }
@@ -288,9 +272,7 @@ namespace VeldaRio
             UInt32 NumOfAcksExpected = 0;
             // A null buffer with a zero count sends the command without collecting any
             // acknowledgements.
-            EFactoryError EFactoryErrorResult = J_Factory_SendActionCommand(FactoryHandle, DeviceKey, GroupKey, GroupMask, IntPtr.Zero, ref NumOfAcksExpected);
-
-            return EFactoryErrorResult;
+            return J_Factory_SendActionCommand(FactoryHandle, DeviceKey, GroupKey, GroupMask, IntPtr.Zero, ref NumOfAcksExpected);
         }
 
         /// <summary>
@@ -321,8 +303,7 @@ namespace VeldaRio
                         return 1;
                     }
                 }
-                bool equals = x.MACAddress.Equals(y.MACAddress);
-                if (equals)
+                if (x.MACAddress.Equals(y.MACAddress))
                     return 0;
                 else
                     return -1;
@@ -384,8 +365,7 @@ namespace VeldaRio
                 {
                     foreach (CTransportLayer TL in TransportList)
                     {
-                        bool forceTLGigeFilterRelease = false;
-                        TL.Close(forceTLGigeFilterRelease);
+                        TL.Close(false);
                     }
                     // This clears the lists of cameras, interfaces, and transport layers
                     TransportList.Clear();
@@ -397,14 +377,14 @@ namespace VeldaRio
             for (UInt32 TLIndex = 0; TLIndex < NumOfTL; TLIndex++)
             {
                 // Get Transport layer ID
-                StringBuilder TLID = new StringBuilder(512);
-                UInt32 BufferSize = (UInt32)TLID.Capacity;
+                StringBuilder IDBuffer = new StringBuilder(512);
+                UInt32 BufferSize = (UInt32)IDBuffer.Capacity;
                 IntPtr TLHandle = IntPtr.Zero;
 
-                EFactoryErrorResult = J_GenTL_GetTransportLayerByIndex(FactoryHandle, TLIndex, out TLHandle, TLID, BufferSize);
+                EFactoryErrorResult = J_GenTL_GetTransportLayerByIndex(FactoryHandle, TLIndex, out TLHandle, IDBuffer, BufferSize);
                 if (EFactoryErrorResult == EFactoryError.Success)
                 {
-                    string TLIDString = TLID.ToString();
+                    string TLIDString = IDBuffer.ToString();
 
                     CTransportLayer TL = new CTransportLayer(TLIDString, TLHandle);
 
@@ -436,10 +416,10 @@ namespace VeldaRio
                             TL.InterfaceList.Clear();
                             for (UInt32 InterfaceIndex = 0; InterfaceIndex < NumOfInterfaces; InterfaceIndex++)
                             {
-                                TLID = new StringBuilder(512);
-                                BufferSize = (UInt32)TLID.Capacity;
-                                EFactoryErrorResult = J_GenTL_TLGetInterfaceID(TLHandle, InterfaceIndex, TLID, ref BufferSize);
-                                String InterfaceIDString = TLID.ToString();
+                                IDBuffer = new StringBuilder(512);
+                                BufferSize = (UInt32)IDBuffer.Capacity;
+                                EFactoryErrorResult = J_GenTL_TLGetInterfaceID(TLHandle, InterfaceIndex, IDBuffer, ref BufferSize);
+                                String InterfaceIDString = IDBuffer.ToString();
                                 if (EFactoryErrorResult == EFactoryError.Success)
                                 {
                                     IntPtr InterfaceHandle = IntPtr.Zero;
@@ -477,8 +457,8 @@ namespace VeldaRio
                                                 InterfaceLayer.CameraList.Clear();
                                                 for (UInt32 DeviceIndex = 0; DeviceIndex < NumOfDevices; DeviceIndex++)
                                                 {
-                                                    TLID = new StringBuilder(512);
-                                                    BufferSize = (UInt32)TLID.Capacity;
+                                                    IDBuffer = new StringBuilder(512);
+                                                    BufferSize = (UInt32)IDBuffer.Capacity;
 
                                                     CCamera camera = null;
                                                     bool alreadyExisistingCamera = false;
@@ -486,29 +466,29 @@ namespace VeldaRio
                                                     // Gige Camera
                                                     if (bIsTLGigE)
                                                     {
-                                                        EFactoryErrorResult = J_GenTL_IFGetDeviceName(InterfaceHandle, DeviceIndex, TLID, ref BufferSize);
+                                                        EFactoryErrorResult = J_GenTL_IFGetDeviceName(InterfaceHandle, DeviceIndex, IDBuffer, ref BufferSize);
                                                         // A failed name query stops enumeration of the
                                                         // remaining devices on this interface.
                                                         if (EFactoryErrorResult != EFactoryError.Success)
                                                             break;
 
-                                                        string DeviceIDString = TLID.ToString();
+                                                        string DeviceIDString = IDBuffer.ToString();
 
-                                                        TLID = new StringBuilder(512);
+                                                        IDBuffer = new StringBuilder(512);
 
-                                                        TLID.Append("TL=>");
-                                                        TLID.Append(TLIDString);
-                                                        TLID.Append(" , ");
-                                                        TLID.Append("INT=>");
-                                                        TLID.Append(InterfaceIDString);
-                                                        TLID.Append(" , ");
-                                                        TLID.Append("DEV=>");
-                                                        TLID.Append(DeviceIDString);
+                                                        IDBuffer.Append("TL=>");
+                                                        IDBuffer.Append(TLIDString);
+                                                        IDBuffer.Append(" , ");
+                                                        IDBuffer.Append("INT=>");
+                                                        IDBuffer.Append(InterfaceIDString);
+                                                        IDBuffer.Append(" , ");
+                                                        IDBuffer.Append("DEV=>");
+                                                        IDBuffer.Append(DeviceIDString);
                                                         // Example: "TL=>a , INT=>b , DEV=>c". The name
                                                         // combines transport layer, interface and device
                                                         // IDs, so the same device seen through two drivers
                                                         // gets two distinct names.
-                                                        string UniqueCameraName = TLID.ToString();
+                                                        string UniqueCameraName = IDBuffer.ToString();
 
                                                         camera = new CCamera(FactoryHandle, UniqueCameraName, TLHandle, InterfaceHandle, DeviceIDString);
                                                         alreadyExisistingCamera = false;
@@ -583,21 +563,21 @@ namespace VeldaRio
                                                     else
                                                     {
                                                         // either GenTL interface
-                                                        EFactoryErrorResult = J_GenTL_IFGetDeviceName(InterfaceHandle, DeviceIndex, TLID, ref BufferSize);
+                                                        EFactoryErrorResult = J_GenTL_IFGetDeviceName(InterfaceHandle, DeviceIndex, IDBuffer, ref BufferSize);
                                                         if (EFactoryErrorResult != EFactoryError.Success)
                                                             break;
 
-                                                        string DeviceIDString = TLID.ToString();
-                                                        TLID = new StringBuilder(512);
-                                                        TLID.Append("TL=>");
-                                                        TLID.Append(TLIDString);
-                                                        TLID.Append(" , ");
-                                                        TLID.Append("INT=>");
-                                                        TLID.Append(InterfaceIDString);
-                                                        TLID.Append(" , ");
-                                                        TLID.Append("DEV=>");
-                                                        TLID.Append(DeviceIDString);
-                                                        string uniqueCameraName = TLID.ToString();
+                                                        string DeviceIDString = IDBuffer.ToString();
+                                                        IDBuffer = new StringBuilder(512);
+                                                        IDBuffer.Append("TL=>");
+                                                        IDBuffer.Append(TLIDString);
+                                                        IDBuffer.Append(" , ");
+                                                        IDBuffer.Append("INT=>");
+                                                        IDBuffer.Append(InterfaceIDString);
+                                                        IDBuffer.Append(" , ");
+                                                        IDBuffer.Append("DEV=>");
+                                                        IDBuffer.Append(DeviceIDString);
+                                                        string uniqueCameraName = IDBuffer.ToString();
 
                                                         // Non-GigE devices are added only if they can be
                                                         // opened, which shows that no one else holds them.

@@ -138,22 +138,19 @@ namespace VeldaRio
         {
             // Only cameras that report IsOpen are closed here. A null or empty list skips straight
             // to closing the interface.
-            bool bFlag = CameraList != null && CameraList.Count > 0;
-            if (bFlag)
+            if (CameraList != null && CameraList.Count > 0)
             {
-                foreach (CCamera i in CameraList)
+                foreach (CCamera camera in CameraList)
                 {
-                    bool bFlag2 = i.IsOpen;
-                    if (bFlag2)
+                    if (camera.IsOpen)
                     {
-                        i.Close();
+                        camera.Close();
                     }
                 }
             }
-            EFactoryError result = EFactoryError.Success;
             // The cameras are closed before the interface because they reside at it. Close
             // reports the SDK result.
-            result = Elvimex_FactoryWrapper.J_GenTL_IFClose(TransportHandle, ItemHandle);
+            EFactoryError result = Elvimex_FactoryWrapper.J_GenTL_IFClose(TransportHandle, ItemHandle);
             // Both handles are cleared after the close, so later calls on this object pass zero
             // handles.
             ItemHandle = IntPtr.Zero;

@@ -66,16 +66,15 @@ namespace VeldaRio
             m_GevControlRetryCount = 0u;
             m_ManifestEntrySelector = 1u;
             m_DeviceEndianess = -1;
-            // This is UInt32.MaxValue, which matches the DefaultValue on NumberOfResendsRequested.
-            m_NumberOfResendsRequested = 4294967295u;
+            // Matches the DefaultValue on NumberOfResendsRequested.
+            m_NumberOfResendsRequested = UInt32.MaxValue;
             this.m_EnableWireSharkMode = false;
             try
             {
                 // Any failure reading the node is swallowed by the empty catch below, and
                 // DeviceEndianess then keeps -1.
                 CNode t_CNode = CNodeHandler.GetNode(this.m_hDev, "DeviceType");
-                bool bFlag = t_CNode != null;
-                if (bFlag)
+                if (t_CNode != null)
                 {
                     string sType = t_CNode.Value.ToString();
                     // The type is upper-cased, so the checks below ignore case.
@@ -83,29 +82,25 @@ namespace VeldaRio
                     // GigE types use a substring test. CameraLink, CameraLinkHS and CoaXPress need
                     // an exact match, so "CL" does not also catch "CLHS". USB types use a
                     // substring test again.
-                    bool bFlag2 = sType.Contains("GIGE") || sType.Contains("GEV");
-                    if (bFlag2)
+                    if (sType.Contains("GIGE") || sType.Contains("GEV"))
                     {
                         this.m_DeviceEndianess = 1;
                     }
                     else
                     {
-                        bool flag = sType == "CAMERALINK" || sType == "CL";
-                        if (flag)
+                        if (sType == "CAMERALINK" || sType == "CL")
                         {
                             this.m_DeviceEndianess = 1;
                         }
                         else
                         {
-                            bool flag2 = sType == "CAMERALINKHS" || sType == "CLHS";
-                            if (flag2)
+                            if (sType == "CAMERALINKHS" || sType == "CLHS")
                             {
                                 this.m_DeviceEndianess = 1;
                             }
                             else
                             {
-                                bool flag3 = sType == "COAXPRESS" || sType == "CXP";
-                                if (flag3)
+                                if (sType == "COAXPRESS" || sType == "CXP")
                                 {
                                     this.m_DeviceEndianess = 1;
                                 }
@@ -113,8 +108,7 @@ namespace VeldaRio
                                 {
                                     // USB or U3V gives 0. Any type not listed keeps -1, while
                                     // GigE, CL, CLHS and CXP give 1.
-                                    bool flag4 = sType.Contains("USB") || sType.Contains("U3V");
-                                    if (flag4)
+                                    if (sType.Contains("USB") || sType.Contains("U3V"))
                                     {
                                         this.m_DeviceEndianess = 0;
                                     }
@@ -195,19 +189,19 @@ namespace VeldaRio
                 }
                 // These characters are replaced with '_' rather than removed. For example,
                 // "Cam:1,2" becomes "Cam_1_2".
-                List<char> list = new List<char>();
-                list.Add(':');
-                list.Add('>');
-                list.Add('{');
-                list.Add('}');
-                list.Add(',');
-                foreach (char c2 in list)
+                List<char> replacedChars = new List<char>();
+                replacedChars.Add(':');
+                replacedChars.Add('>');
+                replacedChars.Add('{');
+                replacedChars.Add('}');
+                replacedChars.Add(',');
+                foreach (char c in replacedChars)
                 {
-                    int nIndex2 = sFileName.ToString().IndexOf(c2);
-                    while (nIndex2 >= 0)
+                    int nIndex = sFileName.ToString().IndexOf(c);
+                    while (nIndex >= 0)
                     {
-                        sFileName[nIndex2] = '_';
-                        nIndex2 = sFileName.ToString().IndexOf(c2);
+                        sFileName[nIndex] = '_';
+                        nIndex = sFileName.ToString().IndexOf(c);
                     }
                 }
                 String sEnv = Environment.GetEnvironmentVariable("ELVIMEX_SDK_DATA");
@@ -269,19 +263,19 @@ namespace VeldaRio
                         nIndex = sFileName.ToString().IndexOf(c);
                     }
                 }
-                List<char> list = new List<char>();
-                list.Add(':');
-                list.Add('>');
-                list.Add('{');
-                list.Add('}');
-                list.Add(',');
-                foreach (char c2 in list)
+                List<char> replacedChars = new List<char>();
+                replacedChars.Add(':');
+                replacedChars.Add('>');
+                replacedChars.Add('{');
+                replacedChars.Add('}');
+                replacedChars.Add(',');
+                foreach (char c in replacedChars)
                 {
-                    int nIndex2 = sFileName.ToString().IndexOf(c2);
-                    while (nIndex2 >= 0)
+                    int nIndex = sFileName.ToString().IndexOf(c);
+                    while (nIndex >= 0)
                     {
-                        sFileName[nIndex2] = '_';
-                        nIndex2 = sFileName.ToString().IndexOf(c2);
+                        sFileName[nIndex] = '_';
+                        nIndex = sFileName.ToString().IndexOf(c);
                     }
                 }
                 String sEnv = Environment.GetEnvironmentVariable("ELVIMEX_SDK_DATA");
@@ -363,18 +357,16 @@ namespace VeldaRio
         {
             // Unlike CInterfaceLayer.Close, this calls Close on every camera whether or not it is
             // open.
-            bool bFlag = CameraList != null && CameraList.Count > 0;
-            if (bFlag)
+            if (CameraList != null && CameraList.Count > 0)
             {
-                foreach (CCamera i in CameraList)
+                foreach (CCamera camera in CameraList)
                 {
-                    i.Close();
+                    camera.Close();
                 }
             }
-            EFactoryError result = EFactoryError.Success;
             // The device handle is only cleared here, with no SDK close call.
             ItemHandle = IntPtr.Zero;
-            return result;
+            return EFactoryError.Success;
         }
 
         /// <summary>Describe the read-write property RemoteCamera.</summary>
