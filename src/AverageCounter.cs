@@ -38,8 +38,6 @@ namespace VeldaRio
 
         public double Update(int value)
         {
-            double retVal = 0.0;
-
             // Filling the window with the first value makes the first result equal that value,
             // instead of being pulled toward zero. Example: count 10, first value 50 gives 50.
             if (IsReset)
@@ -63,8 +61,7 @@ namespace VeldaRio
             {
                 myAverageArrayIndex = 0;
             }
-            retVal = ((double)myAverageSum) / myAverageCount;
-            return retVal;
+            return ((double)myAverageSum) / myAverageCount;
         }
     }
 }

@@ -1029,13 +1029,12 @@ namespace VeldaRio
             get
             {
                 object retVal = null;
-                Int64 Value = 0;
+                Int64 Int64Value = 0;
                 UInt64 SizeOfRegister = 0;
                 byte[] ByteArray;
                 double[] DoubleArray;
                 double DoubleValue = 0;
                 StringBuilder SB = new StringBuilder(255);
-                string Message;
                 uint SizeOf_SB = (uint)SB.Capacity;
                 GCHandle BufferHandle;
                 IntPtr bufferPtr = IntPtr.Zero;
@@ -1048,24 +1047,21 @@ namespace VeldaRio
                 switch (NodeType)
                 {
                     case Elvimex_FactoryWrapper.EConfNodeType.UnknowNodeType:
-                        Message = "UnknowNodeType: " + Name;
-                        retVal = Message;
+                        retVal = "UnknowNodeType: " + Name;
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.INode: // Not a value node
-                        Message = "INode: " + Name;
-                        retVal = Message;
+                        retVal = "INode: " + Name;
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.ICategory: // Not a value node
-                        Message = "ICategory: " + Name;
-                        retVal = Message;
+                        retVal = "ICategory: " + Name;
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.IInteger:
                     case Elvimex_FactoryWrapper.EConfNodeType.IMaskedIntReg:
                     case Elvimex_FactoryWrapper.EConfNodeType.IIntReg:
                         if (this.IsReadable)
                         {
-                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Value);
-                            retVal = Value;
+                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Int64Value);
+                            retVal = Int64Value;
                         }
                         else
                         {
@@ -1077,14 +1073,14 @@ namespace VeldaRio
 
                         if(this.IsReadable)
                         {
-                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Value);
+                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Int64Value);
                             // The raw integer is mapped to its entry object, so the grid shows the
                             // entry's display name through EnumValueConverter. Reading EnumValues
                             // here rebuilds the entry list on every loop test, which means one
                             // device query per entry per iteration.
                             for(int CurrentEnumIndex = 0; CurrentEnumIndex < this.EnumValues.Length; CurrentEnumIndex ++)
                             {
-                                if(EnumValues[CurrentEnumIndex].Value == Value)
+                                if(EnumValues[CurrentEnumIndex].Value == Int64Value)
                                 {
                                     retVal = EnumValues[CurrentEnumIndex];
                                     break;
@@ -1094,7 +1090,7 @@ namespace VeldaRio
                             {
                                 // An integer that matches no entry is returned as a raw Int64
                                 // rather than null.
-                                retVal = Value;
+                                retVal = Int64Value;
                             }
                         }
                         else
@@ -1119,7 +1115,7 @@ namespace VeldaRio
                         {
                             // The array is pinned only for the duration of the native copy, and is
                             // freed before returning so the collector can move it again.
-                            BufferHandle = GCHandle.Alloc((Object)ByteArray, GCHandleType.Pinned);
+                            BufferHandle = GCHandle.Alloc(ByteArray, GCHandleType.Pinned);
                             bufferPtr = BufferHandle.AddrOfPinnedObject();
                             retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, bufferPtr, SizeOfRegister);
                             BufferHandle.Free();
@@ -1149,7 +1145,7 @@ namespace VeldaRio
 
                         if(this.IsReadable)
                         {
-                            BufferHandle = GCHandle.Alloc((Object)DoubleArray, GCHandleType.Pinned);
+                            BufferHandle = GCHandle.Alloc(DoubleArray, GCHandleType.Pinned);
                             bufferPtr = BufferHandle.AddrOfPinnedObject();
                             retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, bufferPtr, SizeOfRegister);
                             BufferHandle.Free();
@@ -1174,12 +1170,12 @@ namespace VeldaRio
                         }
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.IIntSwissKnife:
-                        Value = 0;
+                        Int64Value = 0;
 
                         if(this.IsReadable)
                         {
-                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Value);
-                            retVal = Value;
+                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Int64Value);
+                            retVal = Int64Value;
                         }
                         else
                         {
@@ -1187,12 +1183,12 @@ namespace VeldaRio
                         }
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.IIntKey:
-                        Value = 0;
+                        Int64Value = 0;
 
                         if(this.IsReadable)
                         {
-                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Value);
-                            retVal = Value;
+                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Int64Value);
+                            retVal = Int64Value;
                         }
                         else
                         {
@@ -1285,12 +1281,12 @@ namespace VeldaRio
                         }
                         break;
                     case Elvimex_FactoryWrapper.EConfNodeType.IIntConverter:
-                        Value = 0;
+                        Int64Value = 0;
 
                         if (this.IsReadable)
                         {
-                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Value);
-                            retVal = Value;
+                            retFactoryError = Elvimex_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref Int64Value);
+                            retVal = Int64Value;
                         }
                         else
                         {
@@ -1547,8 +1543,7 @@ namespace VeldaRio
             {
                 if ((destType == typeof(string)) && (value is IEnumValue))
                 {
-                    IEnumValue CurrentEnumValue = (IEnumValue)value;
-                    return CurrentEnumValue.DisplayName;
+                    return ((IEnumValue)value).DisplayName;
                 }
                 return base.ConvertTo(context, culture, value, destType);
             }

@@ -23,8 +23,7 @@ namespace VeldaRio
                 CNode node = new CNode(hNode);
                 // Reads the feature's value through the node wrapper at call time, so each call
                 // returns the current value.
-                object value = node.Value;
-                return value;
+                return node.Value;
             }
             // Null means the lookup failed, for example an unknown feature name. It does not mean
             // the node has an empty value.
@@ -42,8 +41,7 @@ namespace VeldaRio
 
             if (res == Elvimex_FactoryWrapper.EFactoryError.Success)
             {
-                CNode node = new CNode(hNode);
-                return node;
+                return new CNode(hNode);
             }
             return null;
         }

@@ -65,17 +65,15 @@ namespace UIEditors
                 // Only Int64 values are formatted. Other types go to the base converter.
                 if (value is Int64)
                 {
-                    string MACAddress; 
                     // Prints the low 48 bits as six upper-case hex pairs joined by '-'. For
                     // example, 0x001122334455 becomes "00-11-22-33-44-55". Higher bits are
                     // dropped.
-                    MACAddress = ((Convert.ToInt64(value) >> (8 * 5)) & 0xFF).ToString("X2") + "-"
+                    return ((Convert.ToInt64(value) >> (8 * 5)) & 0xFF).ToString("X2") + "-"
                         + ((Convert.ToInt64(value) >> (8 * 4)) & 0xFF).ToString("X2") + "-"
                         + ((Convert.ToInt64(value) >> (8 * 3)) & 0xFF).ToString("X2") + "-"
                         + ((Convert.ToInt64(value) >> (8 * 2)) & 0xFF).ToString("X2") + "-"
                         + ((Convert.ToInt64(value) >> (8 * 1)) & 0xFF).ToString("X2") + "-"
                         + (Convert.ToInt64(value) & 0xFF).ToString("X2");
-                    return MACAddress;
                 }
             }
 
