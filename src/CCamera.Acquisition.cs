@@ -255,7 +255,7 @@ namespace VeldaRio
 			uint PixelTypeMemSize = 4;	// RGB
 
 			// Get PixelTypeFormat for "Opening" the View window
-			UInt64 Uint64Val = 0x01080001;
+			UInt64 PixelTypeValue = (UInt64)Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
 
 			// The camera's PixelFormat enum value is mapped through the SDK to a pixel type, which
 			// gives the bytes per pixel. A mapping error is returned, and any exception becomes
@@ -269,13 +269,13 @@ namespace VeldaRio
 
                     CameraPixelTypeValue = (ulong)((CNode.IEnumValue)hPix.Value).Value;
 					
-					error = Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(CameraHandle, CameraPixelTypeValue, ref Uint64Val);
+					error = Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(CameraHandle, CameraPixelTypeValue, ref PixelTypeValue);
 					if (error != Elvimex_FactoryWrapper.EFactoryError.Success)
 					{
 						return error;
 					}
 
-					PixelTypeMemSize = Elvimex_FactoryWrapper.GetPixelTypeMemorySize((Elvimex_FactoryWrapper.EPixelFormatType)Uint64Val);
+					PixelTypeMemSize = Elvimex_FactoryWrapper.GetPixelTypeMemorySize((Elvimex_FactoryWrapper.EPixelFormatType)PixelTypeValue);
 				}
 				catch (Exception)
 				{
@@ -437,16 +437,16 @@ namespace VeldaRio
 				// The fallback size is width * height * bytes per pixel, e.g. 1024 * 768 * 4 =
 				// 3145728. PayloadSize replaces it when the camera exposes that node, since the
 				// camera reports its own transfer size.
-				uint BitsPerPixel = (uint)imageX * (uint)imageY * PixelTypeMemSize;
+				uint BufferSize = (uint)imageX * (uint)imageY * PixelTypeMemSize;
 				if (hPayloadSize != null)
 				{
-					BitsPerPixel = Convert.ToUInt32(hPayloadSize.Value);
+					BufferSize = Convert.ToUInt32(hPayloadSize.Value);
 				}
 
 				// The camera is started only after the stream thread and its buffers exist, so
 				// early frames have somewhere to land. If thread creation or the start command
 				// fails, everything opened so far is torn down.
-				if (CreateStreamThread(0, BitsPerPixel, BufferCount, 0))
+				if (CreateStreamThread(0, BufferSize, BufferCount, 0))
 				{
 					error = StartAcquisition();
 					if (Elvimex_FactoryWrapper.EFactoryError.Success != error)
@@ -536,7 +536,7 @@ namespace VeldaRio
 			uint PixelTypeMemSize = 4;	// RGB
 
 			// Get PixelTypeFormat for "Opening" the View window
-			UInt64 Uint64Val = 0x01080001;
+			UInt64 PixelTypeValue = (UInt64)Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
 
 			CNode hPix = GetNode("PixelFormat");
 			if (hPix != null)
@@ -547,13 +547,13 @@ namespace VeldaRio
 
                     CameraPixelTypeValue = (ulong)((CNode.IEnumValue)hPix.Value).Value;
 
-					error = Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(CameraHandle, CameraPixelTypeValue, ref Uint64Val);
+					error = Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(CameraHandle, CameraPixelTypeValue, ref PixelTypeValue);
 					if (error != Elvimex_FactoryWrapper.EFactoryError.Success)
 					{
 						return error;
 					}
 
-					PixelTypeMemSize = Elvimex_FactoryWrapper.GetPixelTypeMemorySize((Elvimex_FactoryWrapper.EPixelFormatType)Uint64Val);
+					PixelTypeMemSize = Elvimex_FactoryWrapper.GetPixelTypeMemorySize((Elvimex_FactoryWrapper.EPixelFormatType)PixelTypeValue);
 				}
 				catch (Exception)
 				{
@@ -593,28 +593,28 @@ namespace VeldaRio
 					// alpha window exists yet, and the mapped pixel format is one of the listed
 					// alpha-carrying formats. Any exception here leaves a single-window display.
 					CNode hPix2 = GetNode("PixelFormat");
-					UInt64 Uint64Val2 = 0x01080001;
+					UInt64 MultiSpectralPixelType = (UInt64)Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
 					if (hPix2 != null)
 					{
 						try
 						{
 							pixelDesc = (ulong)((CNode.IEnumValue)hPix2.Value).Value;
 
-							if (Elvimex_FactoryWrapper.EFactoryError.Success == Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(CameraHandle, pixelDesc, ref Uint64Val2))
+							if (Elvimex_FactoryWrapper.EFactoryError.Success == Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(CameraHandle, pixelDesc, ref MultiSpectralPixelType))
 							{
 								if (IntPtr.Zero == WindowHandle_AlphaChannel)
 								{
-									Elvimex_FactoryWrapper.EPixelFormatType pixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)Uint64Val2;
+									Elvimex_FactoryWrapper.EPixelFormatType pixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)MultiSpectralPixelType;
 									switch (pixelFormat)
 									{
-											case (Elvimex_FactoryWrapper.EPixelFormatType)0x02200016:
-											case (Elvimex_FactoryWrapper.EPixelFormatType)0x02200017:
+											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBa8:
+											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_BGRa8:
 											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBA10_PACKED:
 											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBA12_PACKED:
-											case (Elvimex_FactoryWrapper.EPixelFormatType)0x0240005F:
-											case (Elvimex_FactoryWrapper.EPixelFormatType)0x02400061:
-											case (Elvimex_FactoryWrapper.EPixelFormatType)0x02400063:
-											case (Elvimex_FactoryWrapper.EPixelFormatType)0x02400064:
+											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBa10:
+											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBa12:
+											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBa14:
+											case Elvimex_FactoryWrapper.EPixelFormatType.PFNC_PIX_RGBa16:
 										{
 											EnableMultiSpectralDisplayRun = true;
 											break;
@@ -837,18 +837,18 @@ namespace VeldaRio
 			{
                 // Here PayloadSize is checked first, and the computed width * height * bytes value
                 // is used only when that node is absent.
-                uint BitsPerPixel = 0;
+                uint BufferSize = 0;
 				if (hPayloadSize != null)
 				{
-					BitsPerPixel = Convert.ToUInt32(hPayloadSize.Value);
+					BufferSize = Convert.ToUInt32(hPayloadSize.Value);
 				}
 				else
 				{
-					BitsPerPixel = Convert.ToUInt32(imageX * imageY * PixelTypeMemSize);
+					BufferSize = Convert.ToUInt32(imageX * imageY * PixelTypeMemSize);
 				}
 
 				// Check whether or not the stream thread was created.
-				if (CreateStreamThread(0, BitsPerPixel, BufferCount, McIP))
+				if (CreateStreamThread(0, BufferSize, BufferCount, McIP))
 				{
 					error = StartAcquisition();
 					if (Elvimex_FactoryWrapper.EFactoryError.Success != error)

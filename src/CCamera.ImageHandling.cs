@@ -335,13 +335,13 @@ namespace VeldaRio
             // on the acquisition thread.
             this.bProcessWhiteBalance = true;
 
-            Stopwatch SS = new Stopwatch();
-            SS.Start();
+            Stopwatch WaitStopwatch = new Stopwatch();
+            WaitStopwatch.Start();
 
             // This blocks the caller for up to 5 seconds waiting for HandleImage to clear the
             // flag. The flag is cleared only inside the display branch, so with display disabled
             // the full timeout elapses and no gains change. A timeout is not reported.
-            while (this.bProcessWhiteBalance && SS.ElapsedMilliseconds < 5000)
+            while (this.bProcessWhiteBalance && WaitStopwatch.ElapsedMilliseconds < 5000)
             {
                 Thread.Sleep(10);
             }
@@ -614,7 +614,7 @@ namespace VeldaRio
                                             // The handle at index 0 belongs to the frame just
                                             // removed from the list. It is freed here so that
                                             // array can be collected.
-                                            GCHandle rgch = (GCHandle)this._RecordedImageListGCHandles[0];
+                                            GCHandle rgch = this._RecordedImageListGCHandles[0];
                                             rgch.Free();
                                             this._RecordedImageListGCHandles.RemoveAt(0);
                                             this._RecordedImageListGCHandles.Add(gch);

@@ -187,7 +187,7 @@ namespace VeldaRio
                     {
                         // The buffer capacity also serves as the in/out size passed to the node
                         // string read.
-                        StringBuilder str = new StringBuilder(MAX_BUSY_COUNT);
+                        StringBuilder str = new StringBuilder(100);
                         UInt32 iSize = (UInt32)str.Capacity;
 
                         err = J_Node_GetValueString(hNode, false, str, ref iSize);
@@ -493,10 +493,9 @@ namespace VeldaRio
         public EFactoryError Open()
         {
             // Default is always to open the camera connection in Control mode
-            UInt32 index = ManifestEntrySelector - 1;
             // ManifestEntrySelector is taken as one-based and turned into the zero-based URL index
             // that OpenEx expects.
-            return OpenEx(EDeviceAccessFlags.Control, 0, index);
+            return OpenEx(EDeviceAccessFlags.Control, 0, ManifestEntrySelector - 1);
         }
 
         /// <summary>
@@ -628,7 +627,7 @@ namespace VeldaRio
             if (EFactoryError.Success == err)
             {
                 // First get the camera information from the configuration file
-                StringBuilder str = new StringBuilder(MAX_BUSY_COUNT);
+                StringBuilder str = new StringBuilder(100);
                 // iSize must be reset to the full capacity before every call, because each call
                 // writes back the length it used.
                 UInt32 iSize = (UInt32)str.Capacity;
@@ -783,27 +782,27 @@ namespace VeldaRio
 
 
                 // Get current DeviceClass by reading the bootstrap register at address 0x0004
-                byte[] buf = new byte[4];
+                byte[] bufDeviceClass = new byte[4];
                 // The buffer is pinned so the native read can write into it through a raw pointer;
                 // it is freed right after the read.
-                GCHandle gch = GCHandle.Alloc(buf, GCHandleType.Pinned);
-                IntPtr ptr = gch.AddrOfPinnedObject();
+                GCHandle gchDeviceClass = GCHandle.Alloc(bufDeviceClass, GCHandleType.Pinned);
+                IntPtr ptrDeviceClass = gchDeviceClass.AddrOfPinnedObject();
                 UInt32 iSizeDeviceClass = 4;
 
                 if (!m_bIsGeneric)
                 {
-                    EFactoryError errDeviceClass = J_Camera_ReadData(CameraHandle, 4, ptr, ref iSizeDeviceClass);
+                    EFactoryError errDeviceClass = J_Camera_ReadData(CameraHandle, 4, ptrDeviceClass, ref iSizeDeviceClass);
                     if (errDeviceClass == EFactoryError.Success)
                     {
                         // After the byte swap, bits 1 and 2 of the register hold the device class,
                         // giving a value from 0 to 3; for example 0x00000004 gives (4 >> 1) & 3 =
                         // 2.
-                        int deviceClass = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(ptr)) >> 1 & 3;
+                        int deviceClass = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(ptrDeviceClass)) >> 1 & 3;
                         _DeviceClass = (EDeviceClass)deviceClass;
                     }
                 }
 
-                gch.Free();
+                gchDeviceClass.Free();
 
                 // Create an event node list of nodes to monitor
                 CreateNodeEventList();

@@ -531,7 +531,7 @@ namespace VeldaRio
                 }
 
                 ulong iPixelType = 0;
-                ulong iPixelType_Invalid = 0;
+                ulong iElvimexPixelType = 0;
 
                 // Resets the log throttle and the busy-skip count once per thread run, so counts
                 // from an earlier acquisition are not carried over.
@@ -618,13 +618,13 @@ namespace VeldaRio
                                     bufInfo.PixelFormat = Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
                                 }
                                 iPixelType = Convert.ToUInt64(bufInfo.PixelFormat);
-                                iPixelType_Invalid = 0;
+                                iElvimexPixelType = 0;
                                 // Translates the stream's pixel type into the library's
                                 // EPixelFormatType. If the translation fails, the frame is tagged
                                 // Mono8 rather than dropped.
-                                if (Elvimex_FactoryWrapper.EFactoryError.Success == Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(camera.CameraHandle, iPixelType, ref iPixelType_Invalid))
+                                if (Elvimex_FactoryWrapper.EFactoryError.Success == Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(camera.CameraHandle, iPixelType, ref iElvimexPixelType))
                                 {
-                                    imageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)iPixelType_Invalid;
+                                    imageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)iElvimexPixelType;
                                 }
                                 else
                                 {
@@ -757,8 +757,8 @@ namespace VeldaRio
                                                 // each need 64 bytes. The unmanaged memory is always
                                                 // freed in the finally block, even if the attach
                                                 // fails.
-                                                uint sizeOT = (uint)(iPartCount_Saved * Marshal.SizeOf(chunkInfo[0]));
-                                                IntPtr ptrChunkInfo = Marshal.AllocHGlobal((int)sizeOT);
+                                                uint chunkInfoSize = (uint)(iPartCount_Saved * Marshal.SizeOf(chunkInfo[0]));
+                                                IntPtr ptrChunkInfo = Marshal.AllocHGlobal((int)chunkInfoSize);
                                                 try
                                                 {
                                                     ecodeBuffInfo = Elvimex_FactoryWrapper.J_DataStream_GetBufferChunkData(DataStreamHandle, deviceEventData.NEW_BUFFER_BufferHandle, ptrChunkInfo, ref iPartCount_Saved);
@@ -826,7 +826,7 @@ namespace VeldaRio
                                         ecode = Elvimex_FactoryWrapper.J_Camera_GetValueInt64(camera.CameraHandle, "ChunkPixelFormat", ref iValueToSave);
                                         if (ecode == Elvimex_FactoryWrapper.EFactoryError.Success)
                                         {
-                                            imageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)(ulong)iValueToSave;
+                                            imageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)iValueToSave;
                                         }
                                     }
                                 }

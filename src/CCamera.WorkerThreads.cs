@@ -131,7 +131,7 @@ namespace VeldaRio
 
 
                 ulong PixelFormatValue = 0;
-                ulong InternalPixelFormat = 0;
+                ulong RemotePixelFormat = 0;
 
                 // Pixel format (may) be different from that reported by device, try getting PG
                 
@@ -139,7 +139,7 @@ namespace VeldaRio
                 // Fallback pixel format used whenever neither the device node nor the name lookup
                 // gives a usable translation; it is reassigned at the end so a partial write by a
                 // failed call can't leak through.
-                ulong DefaultPixelFormat = 0x01080001UL;
+                ulong DefaultPixelFormat = (ulong)Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
                 CNode NodeToTestPixelFormat = camera.GetNode("PixelFormat");
                 bool isPixelFormatNodeAccessSuccessful = false;
                 if (NodeToTestPixelFormat != null)
@@ -221,7 +221,7 @@ namespace VeldaRio
                 }
                 if (isPixelFormatNodeAccessSuccessful == false)
                 {
-                    DefaultPixelFormat = 0x01080001UL;
+                    DefaultPixelFormat = (ulong)Elvimex_FactoryWrapper.EPixelFormatType.GVSP_PIX_MONO8;
                 }
                 // Setup errors share the limiter with the loop, so the counter is reset here and
                 // the loop starts with its full logging allowance.
@@ -327,9 +327,9 @@ namespace VeldaRio
                                     BufferInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)DefaultPixelFormat;
                                 }
 
-                                InternalPixelFormat = Convert.ToUInt64(BufferInfo.PixelFormat);
+                                RemotePixelFormat = Convert.ToUInt64(BufferInfo.PixelFormat);
                                 PixelFormatValue = 0;
-                                if (Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(camera.CameraHandle, InternalPixelFormat, ref PixelFormatValue) == Elvimex_FactoryWrapper.EFactoryError.Success)
+                                if (Elvimex_FactoryWrapper.J_Image_Get_PixelFormat(camera.CameraHandle, RemotePixelFormat, ref PixelFormatValue) == Elvimex_FactoryWrapper.EFactoryError.Success)
                                 {
                                     ImageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)PixelFormatValue;
                                 }
@@ -551,7 +551,7 @@ namespace VeldaRio
                                         TempStatus = Elvimex_FactoryWrapper.J_Camera_GetValueInt64(camera.CameraHandle, "ChunkPixelFormat", ref value64);
                                         if (Elvimex_FactoryWrapper.EFactoryError.Success == TempStatus)
                                         {
-                                            ImageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)(ulong)value64;
+                                            ImageInfo.PixelFormat = (Elvimex_FactoryWrapper.EPixelFormatType)value64;
                                         }
                                     }
                                 }
@@ -593,9 +593,7 @@ namespace VeldaRio
                         }
                         else
                         {
-                            Elvimex_FactoryWrapper.ECondWaitResult enumTemp = CondWaitResult;
-
-                            switch (enumTemp)
+                            switch (CondWaitResult)
                             {
                                 // Wait Time out
                                 case Elvimex_FactoryWrapper.ECondWaitResult.WaitTimeout:   // Wait time out
@@ -707,9 +705,7 @@ namespace VeldaRio
                         }
                         else
                         {
-                            Elvimex_FactoryWrapper.ECondWaitResult enumTemp = CondWaitResult;
-
-                            switch (enumTemp)
+                            switch (CondWaitResult)
                             {
                                 // Wait Time out
                                 case Elvimex_FactoryWrapper.ECondWaitResult.WaitTimeout:   // Wait time out
@@ -817,8 +813,7 @@ namespace VeldaRio
                         }
                         else
                         {
-                            Elvimex_FactoryWrapper.ECondWaitResult enumTemp = CondWaitResult;
-                            switch (enumTemp)
+                            switch (CondWaitResult)
                             {
                                 // Wait Time out
                                 case Elvimex_FactoryWrapper.ECondWaitResult.WaitTimeout:   // Wait time out
@@ -970,9 +965,9 @@ namespace VeldaRio
                             }
                         }
                         count++;
-                        // Scales completion to 0..MAX_BUSY_COUNT; for example, 3 of 4 commands
-                        // with a maximum of 100 gives 75. Integer division rounds down.
-                        Progress = (MAX_BUSY_COUNT * count) / script.CommandList.Count;
+                        // Scales completion to 0..100; for example, 3 of 4 commands
+                        // gives 75. Integer division rounds down.
+                        Progress = (100 * count) / script.CommandList.Count;
                     }
                     ScriptDone = true;
                 }

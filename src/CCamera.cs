@@ -19,7 +19,7 @@ namespace VeldaRio
 {
     /// <summary>
     /// Wrapper for a camera
-    /// Handles communication with io_interface.dll
+    /// Handles communication with Elvimex_Factory.dll
     /// </summary>
     /// 
 
@@ -363,9 +363,9 @@ namespace VeldaRio
         private bool _IsLastFrameAvailable = false;
 
         /// <summary>
-        /// Set to 0xffffffff for infinite or another value to specify finite number of images to be acquired
+        /// Set to uint.MaxValue for infinite or another value to specify finite number of images to be acquired
         /// </summary>
-        private uint _AcquisitionCount = 0xffffffff;
+        private uint _AcquisitionCount = uint.MaxValue;
 
         /// <summary>
         /// Camera Idetification
