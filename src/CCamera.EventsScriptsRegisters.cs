@@ -1,6 +1,6 @@
 /// <summary>
 /// This class is the .NET interface of the VeldaRio.dll.
-/// This .Net DLL wraps the Elvimex_FactoryWrapper.dll in a more traditional .Net
+/// This .Net DLL wraps the Elvimex_Factory.dll in a more traditional .Net
 /// coding environment. For instance the CCamera and CNode objects on this DLL
 /// makes it possible to set up callback functions and handling same in a more
 /// traditional .Net way.
@@ -269,30 +269,14 @@ namespace VeldaRio
             Script TestScript = new Script();
 
             //Add some rows...
-            Command command = new Command("GainRaw", "0");
-            TestScript.CommandList.Add(command);
-
-            command = new Command("#Sleep", "1000");	//Sleep 1000 ms
-            TestScript.CommandList.Add(command);
-
-            command = new Command("GainRaw", "10");
-            TestScript.CommandList.Add(command);
-
-            command = new Command("#Sleep", "1000");	//Sleep 1000 ms
-            TestScript.CommandList.Add(command);
-
-            command = new Command("GainRaw", "20");
-            TestScript.CommandList.Add(command);
-
-            command = new Command("#Sleep", "1000");	//Sleep 1000 ms
-            TestScript.CommandList.Add(command);
-
-            command = new Command("GainRaw", "30");
-            TestScript.CommandList.Add(command);
-
-            command = new Command("#Sleep", "1000");	//Sleep 1000 ms
-            TestScript.CommandList.Add(command);
-
+            TestScript.CommandList.Add(new Command("GainRaw", "0"));
+            TestScript.CommandList.Add(new Command("#Sleep", "1000"));	//Sleep 1000 ms
+            TestScript.CommandList.Add(new Command("GainRaw", "10"));
+            TestScript.CommandList.Add(new Command("#Sleep", "1000"));	//Sleep 1000 ms
+            TestScript.CommandList.Add(new Command("GainRaw", "20"));
+            TestScript.CommandList.Add(new Command("#Sleep", "1000"));	//Sleep 1000 ms
+            TestScript.CommandList.Add(new Command("GainRaw", "30"));
+            TestScript.CommandList.Add(new Command("#Sleep", "1000"));	//Sleep 1000 ms
             TestScript.CommandList.Add(new Command("GainRaw", "40"));
             TestScript.CommandList.Add(new Command("#Sleep", "1000"));	//Sleep 1000 ms
             TestScript.CommandList.Add(new Command("GainRaw", "50"));
@@ -390,8 +374,6 @@ namespace VeldaRio
                 if (node != null)
                 {
                     Elvimex_FactoryWrapper.EConfNodeType nodeType = node.NodeType;
-                    String errstr;
-                    String[] errarr;
                     Boolean found;
                     Int64 found_value;
                     double dvalue;
@@ -406,16 +388,13 @@ namespace VeldaRio
                                 // m_ScriptErrorString.
                                 if ((intValue < Convert.ToInt64(node.Min)) || (intValue > Convert.ToInt64(node.Max)))
                                 {
-                                    errstr = error + "\nWarning: Feature '" + command.FeatureName + "' with value '" + command.FeatureValue + "' at index=" + index.ToString() + " is outside the legal range of the feature [" + node.Min.ToString() + "-" + node.Max.ToString() + "]!";
-                                    error = errstr;
+                                    error = error + "\nWarning: Feature '" + command.FeatureName + "' with value '" + command.FeatureValue + "' at index=" + index.ToString() + " is outside the legal range of the feature [" + node.Min.ToString() + "-" + node.Max.ToString() + "]!";
                                     bWarning = true;
                                 }
                             }
                             catch (Exception)
                             {
-                                errarr = new String[] { error, "\nError: Feature '", command.FeatureName, "' with value '", command.FeatureValue, "' at index=", index.ToString(), " is not recognized as an integer value!" };
-                                errstr = String.Concat(errarr);
-                                error = errstr;
+                                error = String.Concat(new String[] { error, "\nError: Feature '", command.FeatureName, "' with value '", command.FeatureValue, "' at index=", index.ToString(), " is not recognized as an integer value!" });
                                 bOK = false;
                             }
 
@@ -472,8 +451,7 @@ namespace VeldaRio
                             if (!found)
                             {
                                 bOK = false;
-                                errstr = error + "\nError: Feature '" + command.FeatureName + "' with value '" + command.FeatureValue + "' at index=" + index.ToString() + " is not recognized as a legal enumeration value!";
-                                error = errstr;
+                                error = error + "\nError: Feature '" + command.FeatureName + "' with value '" + command.FeatureValue + "' at index=" + index.ToString() + " is not recognized as a legal enumeration value!";
                             }
 
                             if (node.IsSelector)
@@ -487,16 +465,13 @@ namespace VeldaRio
                                 dvalue = double.Parse(command.FeatureValue);
                                 if ((dvalue < Convert.ToDouble(node.Min)) || (dvalue > Convert.ToDouble(node.Max)))
                                 {
-                                    errstr = error + "\nWarning: Feature '" + command.FeatureName + "' with value '" + command.FeatureValue + "' at index=" + index.ToString() + " is outside the legal range of the feature [" + Convert.ToDouble(node.Min).ToString("G17") + "-" + Convert.ToDouble(node.Max).ToString("G17") + "]!";
-                                    error = errstr;
+                                    error = error + "\nWarning: Feature '" + command.FeatureName + "' with value '" + command.FeatureValue + "' at index=" + index.ToString() + " is outside the legal range of the feature [" + Convert.ToDouble(node.Min).ToString("G17") + "-" + Convert.ToDouble(node.Max).ToString("G17") + "]!";
                                     bWarning = true;
                                 }
                             }
                             catch (Exception)
                             {
-                                errarr = new String[] { error, "\nError: Feature '", command.FeatureName, "' with value '", command.FeatureValue, "' at index=", index.ToString(), " is not recognized as an double value!" };
-                                errstr = String.Concat(errarr);
-                                error = errstr;
+                                error = String.Concat(new String[] { error, "\nError: Feature '", command.FeatureName, "' with value '", command.FeatureValue, "' at index=", index.ToString(), " is not recognized as an double value!" });
                                 bOK = false;
                             }
                             break;
@@ -504,9 +479,7 @@ namespace VeldaRio
                             //Is this boolean or not?
                             if (!(((command.FeatureValue.Equals("1")) || (command.FeatureValue.Equals("0"))) || ((command.FeatureValue.ToUpper().Equals("TRUE")) || (command.FeatureValue.ToUpper().Equals("FALSE")))))
                             {
-                                errarr = new String[] { error, "\nError: Feature '", command.FeatureName, "' with value '", command.FeatureValue, "' at index=", index.ToString(), " is not recognized as a boolean value '0', '1', 'TRUE' or 'FALSE'!" };
-                                errstr = String.Concat(errarr);
-                                error = errstr;
+                                error = String.Concat(new String[] { error, "\nError: Feature '", command.FeatureName, "' with value '", command.FeatureValue, "' at index=", index.ToString(), " is not recognized as a boolean value '0', '1', 'TRUE' or 'FALSE'!" });
                                 bOK = false;
                             }
                             else if (command.FeatureValue.ToUpper().Equals("TRUE"))
@@ -1064,7 +1037,7 @@ namespace VeldaRio
                 {
                     // Converting with HostToNetworkOrder also reverses network order to host order
                     // on a little-endian host, because the swap is its own inverse.
-                    value = (UInt32)System.Net.IPAddress.HostToNetworkOrder((Int32)System.Runtime.InteropServices.Marshal.ReadInt32(ptrData));
+                    value = (UInt32)System.Net.IPAddress.HostToNetworkOrder(System.Runtime.InteropServices.Marshal.ReadInt32(ptrData));
                 }
                 else
                 {
@@ -1098,7 +1071,7 @@ namespace VeldaRio
             {
                 if (bIsBigEndian)
                 {
-                    value = (UInt32)System.Net.IPAddress.HostToNetworkOrder((Int32)System.Runtime.InteropServices.Marshal.ReadInt32(ptrData));
+                    value = (UInt32)System.Net.IPAddress.HostToNetworkOrder(System.Runtime.InteropServices.Marshal.ReadInt32(ptrData));
                 }
                 else
                 {
@@ -1127,7 +1100,7 @@ namespace VeldaRio
                 {
                     // Reverses all 8 bytes as a single 64-bit value. Example: bytes 00..07 read as
                     // 0x0001020304050607 on a big-endian device.
-                    value = (UInt64)System.Net.IPAddress.HostToNetworkOrder((Int64)System.Runtime.InteropServices.Marshal.ReadInt64(ptrData));
+                    value = (UInt64)System.Net.IPAddress.HostToNetworkOrder(System.Runtime.InteropServices.Marshal.ReadInt64(ptrData));
                 }
                 else
                 {
@@ -1186,8 +1159,7 @@ namespace VeldaRio
             Result = Elvimex_FactoryWrapper.J_Camera_GetNodeByName(CameraHandle, nodeName, out nodeHandle);
             if (Result == Elvimex_FactoryWrapper.EFactoryError.Success)
             {
-                CNode node = new CNode(nodeHandle);
-                return node;
+                return new CNode(nodeHandle);
             }
             else return null;
         }
@@ -1207,8 +1179,7 @@ namespace VeldaRio
                 IntPtr featHandle;
                 // Each handle is wrapped without checking the result of the index lookup.
                 Result = Elvimex_FactoryWrapper.J_Camera_GetSubFeatureByIndex(CameraHandle, ParentFeatureName, i, out featHandle);
-                CNode node = new CNode(featHandle);
-                nodeList.Add(node);
+                nodeList.Add(new CNode(featHandle));
             }
             return nodeList;
         }

@@ -154,8 +154,7 @@ namespace VeldaRio
                 // and no temporary buffer.
                 if (FileFormat == ESaveFileFormat.Elvimex)
                 {
-                    status = J_Image_SaveFileEx(ref LastImageInfo, FileName, FileFormat, EncoderParameter);
-                    return status;
+                    return J_Image_SaveFileEx(ref LastImageInfo, FileName, FileFormat, EncoderParameter);
                 }
 
                 ImageInfo tempImageInfo = new ImageInfo();
@@ -184,8 +183,7 @@ namespace VeldaRio
                     return status;
                 }
 
-                status = J_Image_Free(ref tempImageInfo);
-                return status;
+                return J_Image_Free(ref tempImageInfo);
             }
             else
             {
@@ -205,8 +203,7 @@ namespace VeldaRio
             {
                 if (FileFormat == ESaveFileFormat.Elvimex)
                 {
-                    status = J_Image_SaveFileEx(ref LastRawImageInfo, FileName, FileFormat, EncoderParameter);
-                    return status;
+                    return J_Image_SaveFileEx(ref LastRawImageInfo, FileName, FileFormat, EncoderParameter);
                 }
 
 
@@ -273,8 +270,8 @@ namespace VeldaRio
         /// <returns>Status of the operation</returns>
         public EFactoryError ZoomIn(int zoomSpeed)
         {
-            // zoomSpeed must be in 1..MAX_BUSY_COUNT, the same range the zoom ratio is held in.
-            if (zoomSpeed < 1 || zoomSpeed > MAX_BUSY_COUNT)
+            // zoomSpeed must be in 1..100, the same range the zoom ratio is held in.
+            if (zoomSpeed < 1 || zoomSpeed > 100)
             {
                 return EFactoryError.InvalidParameter;
             }
@@ -328,10 +325,10 @@ namespace VeldaRio
         private void AdjustImageOffset(System.Drawing.Point centerPosition)
         {
             // The ratio is rounded to an integer, multiplied by the width, and only then divided,
-            // which keeps integer precision. Example: if MAX_BUSY_COUNT were 100, a ratio of 50
+            // which keeps integer precision. Example: a ratio of 50
             // and a width of 1000 give a half-view of 50*1000/100/2 = 250. A centre X of 400 then
             // gives an offset of 150.
-            ImageOffset.X = centerPosition.X - Convert.ToInt32(ZoomRatioX) * AcquisitionSize.Width / MAX_BUSY_COUNT / 2;
+            ImageOffset.X = centerPosition.X - Convert.ToInt32(ZoomRatioX) * AcquisitionSize.Width / 100 / 2;
             // The offset is kept in 0..Width on X and 0..Height on Y.
             if (ImageOffset.X < 0)
             {
@@ -341,7 +338,7 @@ namespace VeldaRio
             {
                 ImageOffset.X = AcquisitionSize.Width;
             }
-            ImageOffset.Y = centerPosition.Y - Convert.ToInt32(ZoomRatioY) * AcquisitionSize.Height / MAX_BUSY_COUNT / 2;
+            ImageOffset.Y = centerPosition.Y - Convert.ToInt32(ZoomRatioY) * AcquisitionSize.Height / 100 / 2;
             if (ImageOffset.Y < 0)
             {
                 ImageOffset.Y = 0;
@@ -363,8 +360,8 @@ namespace VeldaRio
             // offset of 150 plus a half-view of 250 gives 400.
             return new System.Drawing.Point
             {
-                X = Convert.ToInt32(ZoomRatioX) * AcquisitionSize.Width / MAX_BUSY_COUNT / 2 + ImageOffset.X,
-                Y = Convert.ToInt32(ZoomRatioY) * AcquisitionSize.Height / MAX_BUSY_COUNT / 2 + ImageOffset.Y
+                X = Convert.ToInt32(ZoomRatioX) * AcquisitionSize.Width / 100 / 2 + ImageOffset.X,
+                Y = Convert.ToInt32(ZoomRatioY) * AcquisitionSize.Height / 100 / 2 + ImageOffset.Y
             };
         }
 
@@ -384,7 +381,7 @@ namespace VeldaRio
         public EFactoryError ZoomOut(int zoomSpeed)
         {
             // Same range check as ZoomIn.
-            if (zoomSpeed < 1 || zoomSpeed > MAX_BUSY_COUNT)
+            if (zoomSpeed < 1 || zoomSpeed > 100)
             {
                 return EFactoryError.InvalidParameter;
             }
@@ -430,7 +427,7 @@ namespace VeldaRio
         public EFactoryError ZoomReset()
         {
             // Resetting means zooming to the highest allowed ratio, which is the widest view.
-            return ZoomDirect(MAX_BUSY_COUNT);
+            return ZoomDirect(100);
         }
 
 
@@ -441,8 +438,8 @@ namespace VeldaRio
         /// <returns>Status of the operation</returns>
         public EFactoryError ZoomDirect(int zoomPosition)
         {
-            // zoomPosition becomes both ratios directly and must be in 1..MAX_BUSY_COUNT.
-            if (zoomPosition < 1 || zoomPosition > MAX_BUSY_COUNT)
+            // zoomPosition becomes both ratios directly and must be in 1..100.
+            if (zoomPosition < 1 || zoomPosition > 100)
             {
                 return EFactoryError.InvalidParameter;
             }
@@ -834,14 +831,14 @@ namespace VeldaRio
             int numberOfPackets = 0;
             long interPacketDelayBaseUnit = 0;
             int headerSize = 0;
-            int shortPacketSize = 0;
+            int bytesPerFrame = 0;
             // This is 1 Gbit/s expressed in bytes per second. It is used unless GevLinkSpeed can
             // be read.
             int bandwidthToUsePerSecond = 125000000; // default: 1Gb- default value
             double percentageOfBandwidthUsed = 0; // default: no. of frames per second * bandwidthUsedPerFrame
             int defaultMinimumPacketDelay = 0;
             long defaultMaximumPacketDelay = Int32.MaxValue;
-            double unsedBandwidth = 0;
+            double unusedBandwidth = 0;
             double reqReductionPercentage = 0;
 
 
@@ -863,7 +860,7 @@ namespace VeldaRio
                 {
                     payloadSize = Convert.ToInt32(nodeValue);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -876,7 +873,7 @@ namespace VeldaRio
                 {
                     packetSize = Convert.ToInt32(nodeValue);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -907,7 +904,7 @@ namespace VeldaRio
                     // 125,000,000 B/s.
                     bandwidthToUsePerSecond = linkSpeed * (1000000 / 8);//bytes per second
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -923,23 +920,23 @@ namespace VeldaRio
                 numberOfPackets++;
 
 
-            byte[] bufferwt = new byte[8];
-            GCHandle h_wt = GCHandle.Alloc(bufferwt, GCHandleType.Pinned);
-            IntPtr b_wt = h_wt.AddrOfPinnedObject();
-            uint sizewt = 8;
+            byte[] bufTickFrq = new byte[8];
+            GCHandle gchTickFrq = GCHandle.Alloc(bufTickFrq, GCHandleType.Pinned);
+            IntPtr ptrTickFrq = gchTickFrq.AddrOfPinnedObject();
+            uint sizeTickFrq = 8;
             // This register is 64 bits wide and big-endian. It gives the number of delay units per
             // second used to scale the result below.
-            J_Camera_ReadData(CameraHandle, 2364, b_wt, ref sizewt);
-            interPacketDelayBaseUnit = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt64(b_wt));
-            h_wt.Free();
+            J_Camera_ReadData(CameraHandle, 2364, ptrTickFrq, ref sizeTickFrq);
+            interPacketDelayBaseUnit = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt64(ptrTickFrq));
+            gchTickFrq.Free();
 
             //Header size
             headerSize = numberOfPackets * 54 + 36 + 8; //8 more bytes required for footer
-            shortPacketSize = payloadSize + headerSize;
+            bytesPerFrame = payloadSize + headerSize;
 
 
             //usage
-            reqReductionPercentage = (double)shortPacketSize / bandwidthToUsePerSecond;
+            reqReductionPercentage = (double)bytesPerFrame / bandwidthToUsePerSecond;
 
             //get the inter packet delay and limits
             CNode pdNode = GetNode("GevSCPD"); //optional device speicific node
@@ -976,12 +973,12 @@ namespace VeldaRio
 
             //check to see if what is required is within the limits, so we calculate the
             //bandwidth required with a the default inter packet delay...just to be sure
-            percentageOfBandwidthUsed = maxFramesPerSecond * shortPacketSize / bandwidthToUsePerSecond;
-            unsedBandwidth = ((expectedBandWidthUsagePercentage / 100) - percentageOfBandwidthUsed);
+            percentageOfBandwidthUsed = maxFramesPerSecond * bytesPerFrame / bandwidthToUsePerSecond;
+            unusedBandwidth = ((expectedBandWidthUsagePercentage / 100) - percentageOfBandwidthUsed);
 
             // A negative value means the frame rate cannot fit in the requested share of the link,
             // so the smallest allowed delay is used.
-            if (unsedBandwidth < 0)
+            if (unusedBandwidth < 0)
             {
                 string.Format("The calculated transmission time is too long!\nEither the number of frames per second ({0} fps) has to be lowered or the expected bandwidth usage ({1} %) has to be increased!",
                                 maxFramesPerSecond.ToString(), expectedBandWidthUsagePercentage.ToString());
@@ -990,7 +987,7 @@ namespace VeldaRio
             else
             {
                 //calculate the required fraction of percentage reduction
-                double requiredReduction = unsedBandwidth / ((double)numberOfPackets * maxFramesPerSecond);
+                double requiredReduction = unusedBandwidth / ((double)numberOfPackets * maxFramesPerSecond);
 
                 // Adding 0.5 before truncating rounds to the nearest unit. Example: with a base
                 // unit of 125,000,000, 3.407e-5 * 125,000,000 is about 4258.4, which gives 4258.

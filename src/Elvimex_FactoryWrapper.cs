@@ -59,7 +59,7 @@ namespace VeldaRio
 
         #region Enumerations
         // Do not change explicit values on enums below. These values are consistent with
-        // He Elvimex_factory.dll wrapper. If values change, client code will break.
+        // the Elvimex_Factory.dll wrapper. If values change, client code will break.
         //
         // CTypes used in Elvimex_FactoryWrapper are:
         //      C type      .NET Type       Name
@@ -4616,7 +4616,7 @@ namespace VeldaRio
         public static EFactoryError J_Image_ProcessingFree(ref ImageInfo InputImageInfoRef, ref UndistortStruct UndistortParameters)
         {
             EFactoryError Error;
-            // Same one-way copy as the init call; the struct passed in is not read back.
+            // Only a copy goes to native code; the struct passed in is not read back.
             IntPtr ParameterPointer = Marshal.AllocHGlobal(Marshal.SizeOf(UndistortParameters));
 
             try
