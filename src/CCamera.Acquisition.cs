@@ -31,8 +31,8 @@ namespace VeldaRio
 				}
 				break;
 			}
-			// ViewWindowEventDelegate is called for every callback type, not just zoom. A null ViewWindowEventDelegate means nobody subscribed
-			// and the event is dropped.
+			// ViewWindowEventDelegate is called for every callback type, not just zoom. A null
+			// ViewWindowEventDelegate means nobody subscribed and the event is dropped.
 			if (null != ViewWindowEventDelegate)
 			{
 				ViewWindowEventDelegate(this, Type, ref CallbackValue);

@@ -325,9 +325,8 @@ namespace VeldaRio
         private void AdjustImageOffset(System.Drawing.Point centerPosition)
         {
             // The ratio is rounded to an integer, multiplied by the width, and only then divided,
-            // which keeps integer precision. Example: a ratio of 50
-            // and a width of 1000 give a half-view of 50*1000/100/2 = 250. A centre X of 400 then
-            // gives an offset of 150.
+            // which keeps integer precision. Example: a ratio of 50 and a width of 1000 give a
+            // half-view of 50*1000/100/2 = 250. A centre X of 400 then gives an offset of 150.
             ImageOffset.X = centerPosition.X - Convert.ToInt32(ZoomRatioX) * AcquisitionSize.Width / 100 / 2;
             // The offset is kept in 0..Width on X and 0..Height on Y.
             if (ImageOffset.X < 0)

@@ -965,8 +965,8 @@ namespace VeldaRio
                             }
                         }
                         count++;
-                        // Scales completion to 0..100; for example, 3 of 4 commands
-                        // gives 75. Integer division rounds down.
+                        // Scales completion to 0..100; for example, 3 of 4 commands gives 75.
+                        // Integer division rounds down.
                         Progress = (100 * count) / script.CommandList.Count;
                     }
                     ScriptDone = true;
